@@ -10,6 +10,8 @@ namespace VFBPlus2
     /// </summary>
     static class Logger
     {
+        internal static class Mode { public const int NoLogging = 0, Listener = 1, File = 2; }
+
         [DllImport("VFBPlus2.dlx")]
         private static extern void SetLoggingMode(int mode);
         [DllImport("VFBPlus2.dlx", CharSet = CharSet.Ansi, EntryPoint = "SetLoggingFile")]

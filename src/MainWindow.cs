@@ -387,7 +387,7 @@ namespace VFBPlus2
 
                     //title text
                     case OverridenWindow.WM_SETTEXT:
-                        if (this.Root.Toolbar.VFBPlusActive)
+                        if (Root.Toolbar.VFBPlusActive)
                         {
                             // Whatever text is being set, the host's or our own, is replaced by
                             // the BSTR prepared in UpdateTitle. A BSTR points at null-terminated
@@ -417,12 +417,12 @@ namespace VFBPlus2
                         if (appActive)
                         {                                                        
                             base.WndProc(ref m);
-                            if (this.Root.MaxWindow.mainWindowEnabled)               
+                            if (Root.MaxWindow.mainWindowEnabled)               
                                 SetChildrenTopmost(true);                            
                             AppActivated();
                         } else
                         {
-                            if (this.Root.MaxWindow.mainWindowEnabled)               
+                            if (Root.MaxWindow.mainWindowEnabled)               
                                 SetChildrenTopmost(false);                            
                             base.WndProc(ref m);                            
                         }                        
@@ -493,7 +493,7 @@ namespace VFBPlus2
 
                     //pass VFB mouse events to our client area to work with it using the same coordinates system
                     case OverridenWindow.WM_MOUSEWHEEL:
-                        if (!this.Root.Toolbar.VFBPlusActive)
+                        if (!Root.Toolbar.VFBPlusActive)
                         {
                             base.WndProc(ref m);                            
                             break;

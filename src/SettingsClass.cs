@@ -230,11 +230,11 @@ namespace VFBPlus2
         {
             get
             {
-                return Serialization.SerializeColor(customBGColor);
+                return Stamper.StamperSerialization.SerializeColor(customBGColor);
             }
             set
             {
-                customBGColor = Serialization.DeSerialiazeColor(value);
+                customBGColor = Stamper.StamperSerialization.DeSerialiazeColor(value);
             }
         }
 
@@ -242,11 +242,11 @@ namespace VFBPlus2
         {
             get
             {
-                return Serialization.SerializeColor(canvasColor);
+                return Stamper.StamperSerialization.SerializeColor(canvasColor);
             }
             set
             {
-                canvasColor = Serialization.DeSerialiazeColor(value);
+                canvasColor = Stamper.StamperSerialization.DeSerialiazeColor(value);
             }
         }
 
@@ -254,11 +254,11 @@ namespace VFBPlus2
         {
             get
             {
-                return Serialization.SerializeColor(controlsColor);
+                return Stamper.StamperSerialization.SerializeColor(controlsColor);
             }
             set
             {
-                controlsColor = Serialization.DeSerialiazeColor(value);
+                controlsColor = Stamper.StamperSerialization.DeSerialiazeColor(value);
             }
         }
 
@@ -266,11 +266,11 @@ namespace VFBPlus2
         {
             get
             {
-                return Serialization.SerializeColor(guidesColor);
+                return Stamper.StamperSerialization.SerializeColor(guidesColor);
             }
             set
             {
-                guidesColor = Serialization.DeSerialiazeColor(value);
+                guidesColor = Stamper.StamperSerialization.DeSerialiazeColor(value);
             }
         }
 #endregion
@@ -302,11 +302,11 @@ namespace VFBPlus2
         {
             get
             {
-                return Serialization.SerializeColor(ClampedColor);
+                return Stamper.StamperSerialization.SerializeColor(ClampedColor);
             }
             set
             {
-                ClampedColor = Serialization.DeSerialiazeColor(value);
+                ClampedColor = Stamper.StamperSerialization.DeSerialiazeColor(value);
             }
         }
 

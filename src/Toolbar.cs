@@ -1,5 +1,4 @@
 using System;
-using System.Windows;
 using System.Windows.Forms;
 using System.Drawing;
 using VFBPlus2.Controls;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
-using VapourSynthScriptServer;
 using VFBPlus2.ColorCorrection;
 
 namespace VFBPlus2.ColorCorrection

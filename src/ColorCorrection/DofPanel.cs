@@ -197,7 +197,7 @@ namespace VFBPlus2.ColorCorrection
 		void ImageEntry_ProcessingProgress(object sender, ImageProcessingEventArgs e)
 		{
 			// Only the tile-filtering stage is shown as this panel's progress.
-			if (e.Stage == ImageProcessingStep.TileFiltering)
+			if (e.Stage == ProcessingPhase.DoF)
 				Progress = e.Progress;
 		}
 

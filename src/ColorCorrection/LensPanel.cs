@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using VFBPlus2.Controls;
-using VFBPlus2.Properties;
 
 namespace VFBPlus2.ColorCorrection
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Text;
 using System.Windows.Forms;
-using VFBPlus2.VFB;
 using System.Runtime.InteropServices;
 using System.Drawing.Drawing2D;
 using VFBPlus2.Controls;

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
-using VFBPlus2.Properties;
 using VFBPlus2.Controls;
 
 namespace VFBPlus2.Settings
@@ -126,7 +125,7 @@ namespace VFBPlus2.Settings
 		public OutputSettings()
 		{
 			InitializeComponent();
-			btnOpenPath.Image = Root.IconProvider.GetIcon((int)Icons.OpenFolder);
+			btnOpenPath.Image = Root.IconProvider.GetIcon(27);
 		}
 
 

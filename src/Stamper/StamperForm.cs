@@ -996,7 +996,7 @@ namespace VFBPlus2.Stamper
         private DataGridViewButtonColumn ButtonUp;
         private DataGridViewButtonColumn ButtonDown;
         private CheckBox chkActive;
-        private ToolTip toolTip1;
+        private System.Windows.Forms.ToolTip toolTip1;
 
         private void cmbLayerAlign_SelectedIndexChanged(object sender, EventArgs e)
         {

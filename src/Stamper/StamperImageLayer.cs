@@ -351,7 +351,7 @@ namespace VFBPlus2.Stamper
             }
             catch
             {
-                QUALARELForms.MessageBoxExt.ShowError(Rm.StamperImageLayerError);
+                MessageBoxExt.ShowError(Rm.StamperImageLayerError);
             }
             l.Opacity = this.opacity;
             l.WidthP = this.widthP;

@@ -15,13 +15,13 @@ namespace VFBPlus2.Stamper
             if (DesignMode)
                 return;
 
-            VfbPlus.Root.RegisterControl(this);
+            Root.RegisterControl(this);
         }
 
         protected override void OnHandleDestroyed(EventArgs e)
         {
             if (!DesignMode)
-                VfbPlus.Root.UnRegisterControl(this);
+                Root.UnRegisterControl(this);
 
             base.OnHandleDestroyed(e);
         }
@@ -30,8 +30,8 @@ namespace VFBPlus2.Stamper
 
         public void UpdateInterfaceColors()
         {
-            BackColor = VfbPlus.Root.BackColor;
-            ForeColor = VfbPlus.Root.ForeColor;
+            BackColor = Root.BackColor;
+            ForeColor = Root.ForeColor;
 
             // Only direct children are reached. Deeper controls update only if a child passes the
             // call on.
