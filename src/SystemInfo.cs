@@ -57,7 +57,7 @@ namespace VFBPlus2
             }
             finally
             {
-                subKey.Close();
+                if (subKey != null) subKey.Close();
                 localKey.Close();
             }
         }

@@ -8,6 +8,7 @@ using Xunit;
 namespace VFBPlus2.Tests
 {
 	/// <summary>Files the plug-in writes and reads back without a window.</summary>
+	[Collection("Plugin")]
 	public class FilesTests : IDisposable
 	{
 		readonly string dir = Path.Combine(Path.GetTempPath(), "vfbtests_" + Guid.NewGuid().ToString("N"));
