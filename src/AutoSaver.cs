@@ -51,25 +51,10 @@ namespace VFBPlus2
 		{
 			if (image == null)
 				return;
-			string filename = GetFilename();
+			string filename = image.GetOutputFilename(string.Empty);
 			Directory.CreateDirectory(Path.GetDirectoryName(filename));
 			if (!image.SaveToFile(filename, 0f))
 				Logger.Log("Autosave failed: " + filename);
-		}
-
-		/// <summary>
-		/// The render output folder is not known here, so modes 1 and 2 (same folder and sub-folder
-		/// of the output) start from the history folder; mode 3 uses the permanent folder.
-		/// </summary>
-		string GetFilename()
-		{
-			SettingsClass s = Root.Settings;
-			string folder = s.outputFolderMode == 3 ? s.outputPermFolder : s.historyPath;
-			if (s.outputFolderMode == 2)
-				folder = Path.Combine(folder, s.outputSubFolder.Trim('\\', '/'));
-			string name = string.IsNullOrEmpty(image.MaxFilename) ? "autosave" : Path.GetFileNameWithoutExtension(image.MaxFilename);
-			name = s.outputPrefixSuffixMode == 1 ? s.outputPrefixSuffix + name : name + s.outputPrefixSuffix;
-			return Path.Combine(folder, name + ".png");
 		}
 
 		public void Dispose()

@@ -14,7 +14,7 @@ namespace VFBPlus2
         private int numBakeElements;
         private bool gotBakeBitmap;
         private bool gotBakeElements;
-        System.Timers.Timer bakeTimer;
+        System.Windows.Forms.Timer bakeTimer;
 
         [DllImport("VFBPlus2.dlx")]
         protected static extern bool InitBakeBuffer(int id, string fName, ref int w, ref int h, ref float PAR);
@@ -51,10 +51,9 @@ namespace VFBPlus2
                 // when both are found, create history list item.
                 // otherwise keep ticking
                 Logger.Log("Starting bake timer");
-                // System.Timers.Timer fires on a thread-pool thread, so the Elapsed handler runs
-                // off the UI thread.
-                bakeTimer = new System.Timers.Timer(500); // 500 ms
-                bakeTimer.Elapsed += new System.Timers.ElapsedEventHandler(bakeTimer_Elapsed);
+                // A forms timer ticks on the UI thread, where AddImage must run.
+                bakeTimer = new System.Windows.Forms.Timer { Interval = 500 }; // 500 ms
+                bakeTimer.Tick += bakeTimer_Elapsed;
                 bakeTimer.Start();
             }
             originalGamma = GetCurrentGamma();
@@ -71,11 +70,12 @@ namespace VFBPlus2
             if (bakeTimer != null && bakeTimer.Enabled)
             {
                 bakeTimer.Stop();
-                // One last attempt before closing, since the timer will no longer retry.
-                TryGetBakeBitmap();
-                TryGetBakeElements();
+                // One last attempt before closing, since the timer will no longer retry; the entry
+                // is added when it succeeds.
+                if (TryGetBakeBitmap() & TryGetBakeElements())
+                    Root.History.AddImage(this);
 
-                bakeTimer.Elapsed -= new System.Timers.ElapsedEventHandler(bakeTimer_Elapsed);
+                bakeTimer.Tick -= bakeTimer_Elapsed;
                 bakeTimer.Dispose();
                 bakeTimer = null;
             }
@@ -117,7 +117,7 @@ namespace VFBPlus2
             return true;
         }
 
-        private void bakeTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void bakeTimer_Elapsed(object sender, EventArgs e)
         {
             Logger.Log("Bake timer elapsed");
             // Stopped at the start of each tick so a slow native lookup cannot overlap the next
@@ -126,7 +126,7 @@ namespace VFBPlus2
             // Close has already cleared isRendering; drop the timer without adding the entry.
             if (!isRendering) 
             {
-                bakeTimer.Elapsed -= new System.Timers.ElapsedEventHandler(bakeTimer_Elapsed);
+                bakeTimer.Tick -= bakeTimer_Elapsed;
                 bakeTimer.Dispose();
                 bakeTimer = null;
                 return;
@@ -134,7 +134,7 @@ namespace VFBPlus2
 
             if (TryGetBakeBitmap() && TryGetBakeElements())
             {
-                bakeTimer.Elapsed -= new System.Timers.ElapsedEventHandler(bakeTimer_Elapsed);
+                bakeTimer.Tick -= bakeTimer_Elapsed;
                 bakeTimer.Dispose();
                 bakeTimer = null;
 

@@ -297,6 +297,8 @@ namespace VFBPlus2
 				try
 				{
 					stampInfo.LoadFromFile(pathStamp.Path, false);
+					// An old-format file carries no Active flag; the stamp chosen here is applied.
+					stampInfo.Active = true;
 				}
 				catch (Exception ex)
 				{

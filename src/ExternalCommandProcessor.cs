@@ -589,6 +589,12 @@ namespace VFBPlus2
                     CCInfo.LUTEnabled = ( intVal > 0 );
                     UpdateCC();
                     return intVal;
+                case CommandID.GetLUTLogarithmic:
+                    return CCInfo.LUTisLogarithmic ? 1 : 0;
+                case CommandID.SetLUTLogarithmic:
+                    CCInfo.LUTisLogarithmic = ( intVal > 0 );
+                    UpdateCC();
+                    return intVal;
                 case CommandID.GetCurvesActive:
                     return CCInfo.CurvesEnabled ? 1 : 0;
                 case CommandID.SetCurvesActive:
@@ -720,15 +726,18 @@ namespace VFBPlus2
                 }
                 case CommandID.GetIccIntent:
                     return CCInfo.IccRenderingIntent;
-                // Returns the stored intent read back after the write.
+                // Returns the stored intent read back after the write. The intent and black
+                // point are part of the transform, so it is rebuilt.
                 case CommandID.SetIccIntent:
                     CCInfo.IccRenderingIntent = intVal;
+                    CCInfo.LoadIccProfile();
                     UpdateCC();
                     return CCInfo.IccRenderingIntent;
                 case CommandID.GetIccBlackpoint:
                     return CCInfo.IccCompensateBlackpoint ? 1 : 0;
                 case CommandID.SetIccBlackpoint:
                     CCInfo.IccCompensateBlackpoint = intVal > 0;
+                    CCInfo.LoadIccProfile();
                     UpdateCC();
                     return intVal;
                 // The glare source type is 0 for none, 1 for a preset and 2 for a file.

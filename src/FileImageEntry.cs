@@ -17,14 +17,14 @@ namespace VFBPlus2
         private static extern int LoadFromFile(int id, string filename, ref int width, ref int height, ref int depth, ref float originalGamma, StringBuilder name, StringBuilder fullPath, bool fromFilename);
 
         /// <summary>
-        /// Both imports bind the same native LoadFromFile; Root.Unicode picks which one the wrapper
-        /// calls.
+        /// Both imports bind the same native LoadFromFile (no full path wanted); Root.Unicode picks
+        /// which one the wrapper calls.
         /// </summary>
         [DllImport("VFBPlus2.dlx", CharSet = CharSet.Ansi, EntryPoint = "LoadFromFile")]
-        private static extern int LoadFromFileA(int id, [MarshalAs(UnmanagedType.LPStr)]string filename, ref int width, ref int height, ref int depth, ref float originalGamma, string name, bool fromFilename);
+        private static extern int LoadFromFileA(int id, [MarshalAs(UnmanagedType.LPStr)]string filename, ref int width, ref int height, ref int depth, ref float originalGamma, string name, IntPtr fullPath, bool fromFilename);
 
         [DllImport("VFBPlus2.dlx", CharSet = CharSet.Unicode, EntryPoint = "LoadFromFile")]
-        private static extern int LoadFromFileW(int id, [MarshalAs(UnmanagedType.LPStr)]string filename, ref int width, ref int height, ref int depth, ref float originalGamma, string name, bool fromFilename);
+        private static extern int LoadFromFileW(int id, [MarshalAs(UnmanagedType.LPStr)]string filename, ref int width, ref int height, ref int depth, ref float originalGamma, string name, IntPtr fullPath, bool fromFilename);
 
         internal string FullPath;
 
@@ -32,11 +32,11 @@ namespace VFBPlus2
         {
             if (Root.Unicode)
             {
-                return (LoadFromFileW(id, filename, ref width, ref height, ref depth, ref originalGamma, name, fromFilename) != 0);
+                return (LoadFromFileW(id, filename, ref width, ref height, ref depth, ref originalGamma, name, IntPtr.Zero, fromFilename) != 0);
             }
             else
             {
-                return (LoadFromFileA(id, filename, ref width, ref height, ref depth, ref originalGamma, name, fromFilename) != 0);
+                return (LoadFromFileA(id, filename, ref width, ref height, ref depth, ref originalGamma, name, IntPtr.Zero, fromFilename) != 0);
             }
         }
 

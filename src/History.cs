@@ -67,14 +67,15 @@ namespace VFBPlus2
         }
 
         /// <summary>
-        /// Expects a preceding AddLiveBake; with no bake held, tempImageEntry is null and this call
-        /// throws.
+        /// Closes the live render or bake (Root.PostRender closes a render); with none held,
+        /// tempImageEntry is null and this call throws.
         /// </summary>
         public void CloseImage()
         {
             Logger.Log("Entered CloseImage");
             tempImageEntry.Close();
             tempImageEntry = null;
+            Root.IsRendering = false;
         }
 
         public void AddLiveEntry(
@@ -87,6 +88,8 @@ namespace VFBPlus2
             PruneHistory();
 
             var entry = new RenderImageEntry();
+            tempImageEntry = entry;
+            Root.IsRendering = true;
             entry.MaxFilename = maxFileName;
             entry.Renderer = rendererType;
             entry.RendererInstance = rendererInstance;
@@ -107,6 +110,7 @@ namespace VFBPlus2
             // A bake is held in tempImageEntry rather than the list, so it is not counted in
             // history.
             tempImageEntry = entry;
+            Root.IsRendering = true;
             entry.MaxFilename = maxFileName;
             entry.Renderer = rendererType;
             entry.RendererInstance = rendererInstance;
@@ -147,6 +151,8 @@ namespace VFBPlus2
             }
 
             DeleteEntry(images.IndexOf(entry));
+            if (ImageRemoved != null)
+                ImageRemoved(this, EventArgs.Empty);
         }
 
         internal void AddFromFile()
@@ -348,8 +354,8 @@ namespace VFBPlus2
         }
 
         /// <summary>
-        /// Only removes the entry and clears viewer references to it. Indexes and the ImageRemoved
-        /// event are left to the caller.
+        /// Removes the entry, clears viewer references to it and shifts the indexes above it. The
+        /// ImageRemoved event is left to the caller.
         /// </summary>
         internal void DeleteEntry(int index)
         {
@@ -377,6 +383,10 @@ namespace VFBPlus2
             // Disposes and deletes the image
             images[index].Dispose();
             images.RemoveAt(index);
+            if (indexA > index)
+                indexA--;
+            if (indexB > index)
+                indexB--;
         }
 
         /// <summary>

@@ -6,15 +6,11 @@ using System.Net;
 namespace VFBPlus2
 {
 	/// <summary>
-	/// Looks for a newer version: the address at VersionAddress answers the newest version number
-	/// as plain text. The settings have no field for the addresses, so they are held here and
-	/// left empty, which turns the check and the website off.
+	/// Looks for a newer version: the address in Settings.updateAddress answers the newest version
+	/// number as plain text. An empty address turns the check and the website off.
 	/// </summary>
 	internal class NetOps
 	{
-		internal static string VersionAddress = string.Empty;
-		internal static string WebsiteAddress = string.Empty;
-
 		/// <summary>
 		/// Starts the scheduled check in the background when it is due; the answer is handled on
 		/// the UI thread.
@@ -22,7 +18,7 @@ namespace VFBPlus2
 		internal NetOps()
 		{
 			SettingsClass s = Root.Settings;
-			if (!s.checkForUpdates || string.IsNullOrEmpty(VersionAddress) || DateTime.Now < NextCheck(s))
+			if (!s.checkForUpdates || string.IsNullOrEmpty(s.updateAddress) || DateTime.Now < NextCheck(s))
 				return;
 			WebClient client = new WebClient();
 			client.DownloadStringCompleted += delegate(object sender, DownloadStringCompletedEventArgs e)
@@ -39,7 +35,7 @@ namespace VFBPlus2
 					Logger.Log("Update check failed: " + ex.Message);
 				}
 			};
-			client.DownloadStringAsync(new Uri(VersionAddress));
+			client.DownloadStringAsync(new Uri(s.updateAddress));
 		}
 
 		static DateTime NextCheck(SettingsClass s)
@@ -58,7 +54,7 @@ namespace VFBPlus2
 			try
 			{
 				using (WebClient client = new WebClient())
-					Handle(client.DownloadString(VersionAddress), true);
+					Handle(client.DownloadString(Root.Settings.updateAddress), true);
 			}
 			catch (Exception ex)
 			{
@@ -68,7 +64,7 @@ namespace VFBPlus2
 
 		/// <summary>
 		/// A newer version is shown unless it was shown before and the reminder was turned off; a
-		/// manual check always shows it.
+		/// manual check always shows it. An older or equal version shows nothing.
 		/// </summary>
 		static void Handle(string answer, bool manual)
 		{
@@ -85,17 +81,17 @@ namespace VFBPlus2
 					window.ShowDialog();
 				}
 			}
-			else if (manual)
-			{
-				MessageBoxExt.ShowInfo("This is the newest version.");
-			}
+			// The window sets remindAboutNewVersion but does not save it.
 			s.Save();
 		}
 
+		/// <summary>
+		/// Opens the root of the site that serves the version.
+		/// </summary>
 		internal void GoToWebsite()
 		{
-			if (!string.IsNullOrEmpty(WebsiteAddress))
-				Process.Start(WebsiteAddress);
+			if (!string.IsNullOrEmpty(Root.Settings.updateAddress))
+				Process.Start(new Uri(new Uri(Root.Settings.updateAddress), "/").ToString());
 		}
 	}
 }

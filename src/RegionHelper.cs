@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using System.Timers;
 
 namespace VFBPlus2
 {
@@ -61,8 +60,9 @@ namespace VFBPlus2
 		private static extern bool IsRegionEditing();
 
 		VFB vfb;
-		System.Timers.Timer regionEnabledTimer;
-		System.Timers.Timer regionChangeTimer;
+		// Window timers: the ticks run on the UI thread, where they repaint the viewer.
+		Timer regionEnabledTimer;
+		Timer regionChangeTimer;
 
 		internal RegionHelper(VFB vfb)
 		{
@@ -74,12 +74,12 @@ namespace VFBPlus2
 			vfb.EndRegion += new EventHandler(vfb_EndRegion);
 
 			//create timers
-			regionEnabledTimer = new System.Timers.Timer(550.0);
-			regionChangeTimer = new System.Timers.Timer(500.0);
+			regionEnabledTimer = new Timer { Interval = 550 };
+			regionChangeTimer = new Timer { Interval = 500 };
 
 			//associate timer events.
-			regionEnabledTimer.Elapsed += new ElapsedEventHandler(regionEnabledTimer_Elapsed);
-			regionChangeTimer.Elapsed += new ElapsedEventHandler(regionChangeTimer_Elapsed);
+			regionEnabledTimer.Tick += new EventHandler(regionEnabledTimer_Elapsed);
+			regionChangeTimer.Tick += new EventHandler(regionChangeTimer_Elapsed);
 
 			//initialise the unmanaged region interface
 			InitRegionInterface();
@@ -160,7 +160,7 @@ namespace VFBPlus2
 
 		bool wasEditingBeforeRender;
 
-		void regionChangeTimer_Elapsed(object sender, ElapsedEventArgs e)
+		void regionChangeTimer_Elapsed(object sender, EventArgs e)
 		{
 			int viewport = GetTargetViewport();
 			//check we have a view
@@ -191,7 +191,7 @@ namespace VFBPlus2
 				vfb.ShowRegionRect = false;
 		}
 
-		void regionEnabledTimer_Elapsed(object sender, ElapsedEventArgs e)
+		void regionEnabledTimer_Elapsed(object sender, EventArgs e)
 		{
 			//allow using internal region editor if we've transitioned to region mode
 			if (!vfb.EditingRegionInVFB && IsRegionEditing())

@@ -508,7 +508,7 @@ namespace VFBPlus2
 		/// <summary>
 		/// Gets temp folder size, if above limit, warn user and offer to delete history
 		/// </summary>
-		private static void CheckTempFolderSize()
+		internal static void CheckTempFolderSize()
 		{
 			if (!Settings.sizeWarning)
 			{
@@ -526,7 +526,7 @@ namespace VFBPlus2
 			}
 
 			// The limit is in megabytes, so 500 means 524,288,000 bytes.
-			if (size > Settings.sizeWarningSize*1024*1024)
+			if (size > (long)Settings.sizeWarningSize*1024*1024)
 			{
 				// Rendering slaves delete the files without asking.
 				if (RenderSlaveMode)
@@ -830,6 +830,8 @@ namespace VFBPlus2
 		public void PostRender()
 		{
 			Root.AutoSaver.RenderStopped();
+			if (Root.History.tempImageEntry != null)
+				Root.History.CloseImage();
 		}
 
 		/// <summary>

@@ -52,6 +52,8 @@ namespace VFBPlus2
         public float latestVersionAskedAbout;
         public bool remindAboutNewVersion;
         public DateTime lastCheckForUpdates;
+        // address of the text that holds the newest version number; empty turns the check off
+        public string updateAddress;
 
         // hjcontrols
         [XmlIgnore]
@@ -369,6 +371,8 @@ namespace VFBPlus2
 
             // image size warning
             sizeWarningSize = 1000;
+
+            updateAddress = string.Empty;
 
             // hjcontrols
             canvasColor = Color.Gray;

@@ -31,6 +31,7 @@ namespace VFBPlus2
                 new Bitmap[] {icon});
 
             btnToggle.Click += new EventHandler<IndexEventArgs>(btnToggle_Click);
+            controls.Add(btnToggle);
         }
 
         void btnToggle_Click(object sender, EventArgs e)

@@ -2,11 +2,12 @@
  * the renderer with its frame buffer and the image engine. A plain stand-in, not a rebuild: every
  * export the plug-in imports, each doing the plainest thing that lets the plug-in run.
  * Strings are the ANSI forms. Environment: VFBPLUS_HOME, VFBPLUS_SLAVE, VFBPLUS_RENDER_SIZE,
- * VFBPLUS_OPEN_FILE, VFBPLUS_SAVE_FILE.
- * Build: gcc -shared -fPIC -o VFBPlus2.dlx stubs/vfbplus2dlx.c -lm */
+ * VFBPLUS_OPEN_FILE, VFBPLUS_SAVE_FILE, VFBPLUS_BAKE_POLLS.
+ * Build: gcc -shared -fPIC -o VFBPlus2.dlx stubs/vfbplus2dlx.c -lm (stb from libstb-dev) */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <strings.h>
 #include <stdint.h>
 #include <math.h>
 #include <assert.h>
@@ -17,6 +18,8 @@
 #pragma GCC visibility push(hidden)
 #define STB_IMAGE_IMPLEMENTATION
 #include <stb/stb_image.h>
+#define STB_IMAGE_WRITE_IMPLEMENTATION
+#include <stb/stb_image_write.h>
 #pragma GCC visibility pop
 
 /* ---- host glue ---- */
@@ -304,7 +307,7 @@ int LoadFromFile(int id, const char *filename, int *w, int *h, int *depth, float
 		return 0;
 	fixpath(path, src, sizeof path);
 	int iw, ih, n, hdr = stbi_is_hdr(path);
-	stbi_ldr_to_hdr_gamma(1.0f);
+	stbi_ldr_to_hdr_gamma(2.2f); /* 8-bit files become linear floats; display gamma 2.2 restores them */
 	float *data = stbi_loadf(path, &iw, &ih, &n, 4);
 	if (!data)
 		return 0;
@@ -322,6 +325,21 @@ int LoadFromFile(int id, const char *filename, int *w, int *h, int *depth, float
 	if (fullPath)
 		copystr(fullPath, path, 512);
 	writecache(filename, i, *depth, 0, *gamma, "RGB");
+	return 1;
+}
+
+/* the host's image open dialog, answered by VFBPLUS_OPEN_FILE */
+int GetImageOpenFilename(char *sb, int *w, int *h)
+{
+	char path[1024];
+	const char *s = getenv("VFBPLUS_OPEN_FILE");
+	int n;
+	if (!s || !*s)
+		return 0;
+	fixpath(path, s, sizeof path);
+	copystr(sb, path, 512);
+	if (!stbi_info(path, w, h, &n))
+		*w = *h = 0;
 	return 1;
 }
 
@@ -389,14 +407,19 @@ int GetRenderElement(int index, int newId, const char *filename, char *name, int
 	return index + 1;
 }
 
+/* VFBPLUS_BAKE_POLLS=n: the bake's elements appear only after n polls */
+static int bakePolls;
+
 int InitBakeBuffer(int id, const char *filename, int *w, int *h, float *par)
 {
+	const char *s = getenv("VFBPLUS_BAKE_POLLS");
+	bakePolls = s ? atoi(s) : 0;
 	InitLiveBuffer(id, filename, w, h, par);
 	return 1;
 }
 
 int GetNumActiveBakeElements(void) { return 2; }
-int AreBakeElementsAvailable(void) { return 1; }
+int AreBakeElementsAvailable(void) { return bakePolls-- <= 0; }
 
 int GetBakeElement(int index, int newId, const char *filename, char *name, int asCopy, int *w, int *h)
 {
@@ -412,12 +435,14 @@ int GetBakeElement(int index, int newId, const char *filename, char *name, int a
 /* ---- colour ---- */
 
 static float **luts;
-static int numLuts;
+static int numLuts, *lutSizes;
 
 int Create3DLUT(int size, float *values)
 {
 	size_t n = (size_t)(size + 1) * (size + 1) * (size + 1) * 3;
 	luts = realloc(luts, sizeof(float *) * (numLuts + 1));
+	lutSizes = realloc(lutSizes, sizeof(int) * (numLuts + 1));
+	lutSizes[numLuts] = size;
 	luts[numLuts] = malloc(sizeof(float) * n);
 	memcpy(luts[numLuts], values, sizeof(float) * n);
 	return ++numLuts;
@@ -526,4 +551,200 @@ int UpdateHistogram(uint8_t *src, int srcStride, int srcHeight, uint8_t *dst, in
 			for (int c = 0; c < 3; c++)
 				dst[y * dstStride + 3 * x + c] = (double)count[c][x] * dstHeight / top > dstHeight - 1 - y ? 255 : 0;
 	return 1;
+}
+
+/* ---- processing for display and saving ---- */
+
+enum { PRC_CURVES = 1, PRC_LUTLOG = 2, PRC_SRGB = 4, PRC_MATRIX = 256, PRC_LUTREVERSE = 512,
+	CH_CLAMPED = 4096, CH_OPAQUE = 8192, CH_RGB = 16384, CH_RED = 32768, CH_RED_INT = 65536,
+	CH_GREEN = 131072, CH_GREEN_INT = 262144, CH_BLUE = 524288, CH_BLUE_INT = 1048576, CH_ALPHA_INT = 2097152 };
+
+static float *curves[4]; /* master, red, green, blue */
+static int curveLen[4];
+
+void SetCurveTable(int index, const float *values, int count)
+{
+	if (index < 0 || index > 3)
+		return;
+	curves[index] = realloc(curves[index], sizeof(float) * count);
+	memcpy(curves[index], values, sizeof(float) * count);
+	curveLen[index] = count;
+}
+
+void FreeImage(int id)
+{
+	for (Image **p = &images; *p; p = &(*p)->next)
+		if ((*p)->id == id) {
+			Image *i = *p;
+			*p = i->next;
+			free(i->px);
+			free(i);
+			return;
+		}
+}
+
+/* the renderer's live buffer is final: its cache file was written when it was made */
+void CloseLiveBuffer(int id) {}
+
+/* the buffer of id, read back from its cache file when it was unloaded */
+static Image *ensure(int id, const char *cacheFile)
+{
+	int w, h, depth, type;
+	float gamma;
+	char name[32];
+	if (!find(id) && cacheFile)
+		LoadFromCache(id, cacheFile, &w, &h, &depth, &gamma, &type, name);
+	return find(id);
+}
+
+static float curve(int t, float v)
+{
+	if (!curves[t])
+		return v;
+	v = v < 0 ? 0 : v > 1 ? 1 : v;
+	return curves[t][(int)(v * (curveLen[t] - 1) + 0.5f)];
+}
+
+/* trilinear lookup of in[0..2] (0..1) in a (size+1)^3 table, red fastest */
+static void lut3d(int id, const float *in, float *out)
+{
+	float *t = luts[id - 1], f[3];
+	int n = lutSizes[id - 1], s = n + 1, i[3];
+	for (int c = 0; c < 3; c++) {
+		float x = (in[c] < 0 ? 0 : in[c] > 1 ? 1 : in[c]) * (n - 1);
+		i[c] = (int)x;
+		f[c] = x - i[c];
+	}
+	for (int c = 0; c < 3; c++) {
+		float v = 0;
+		for (int k = 0; k < 8; k++) {
+			int dr = k & 1, dg = (k >> 1) & 1, db = k >> 2;
+			float w = (dr ? f[0] : 1 - f[0]) * (dg ? f[1] : 1 - f[1]) * (db ? f[2] : 1 - f[2]);
+			v += w * t[(((i[2] + db) * s + i[1] + dg) * s + i[0] + dr) * 3 + c];
+		}
+		out[c] = v;
+	}
+}
+
+static float srgb(float v)
+{
+	return v <= 0.0031308f ? 12.92f * v : 1.055f * powf(v, 1 / 2.4f) - 0.055f;
+}
+
+static uint8_t byte(float v)
+{
+	return v <= 0 ? 0 : v >= 1 ? 255 : (uint8_t)(v * 255 + 0.5f);
+}
+
+typedef void (*Progress)(int stage, float progress);
+
+/* Processes buffer id (read back from cacheFile if unloaded) into the w x h 8-bit BGRA rows at
+ * bgra: the 7-float colour matrix (gains and cross terms per channel, then the offset), gamma or
+ * sRGB, contrast around mid grey, the curves, the 3-D LUT lutId (log input, weight, before the
+ * curves when reversed), then the display channel. ICC (iccId) and the image engine's filters
+ * (values[4..]: DoF, denoise and glare strengths first) take their parameters and pass the
+ * pixels through; each active filter stage reports its progress.
+ * values: contrast, gamma, LUT weight, ICC weight, DoF, denoise, glare, ... */
+int ProcessImage(int id, const char *cacheFile, int flags, const float *m, int lutId, int iccId,
+	const float *values, int count, Progress progress, uint8_t *bgra, int stride, int w, int h)
+{
+	Image *img = ensure(id, cacheFile);
+	if (!img)
+		return 0;
+	float contrast = values[0], gamma = values[1] > 0 ? values[1] : 1, weight = values[2];
+	int lut = lutId > 0 && lutId <= numLuts && luts[lutId - 1] && weight > 0;
+	for (int y = 0; y < h; y++)
+		for (int x = 0; x < w; x++) {
+			uint8_t *d = bgra + (size_t)y * stride + 4 * x;
+			if (x >= img->w || y >= img->h) {
+				d[0] = d[1] = d[2] = d[3] = 0;
+				continue;
+			}
+			const float *p = img->px + 4 * ((size_t)y * img->w + x);
+			float v[3] = { p[0], p[1], p[2] }, lin[3], o[3];
+			if (flags & PRC_MATRIX) {
+				v[0] = m[0] * p[0] + m[3] * p[1] + m[5] * p[2] + m[6];
+				v[1] = m[1] * p[0] + m[2] * p[1] + m[5] * p[2] + m[6];
+				v[2] = m[1] * p[0] + m[3] * p[1] + m[4] * p[2] + m[6];
+			}
+			for (int c = 0; c < 3; c++) {
+				lin[c] = v[c];
+				v[c] = v[c] <= 0 ? 0 : (flags & PRC_SRGB) ? srgb(v[c]) : powf(v[c], 1 / gamma);
+				v[c] = (v[c] - 0.5f) * contrast + 0.5f;
+			}
+			for (int pass = 0; pass < 2; pass++) {
+				if (pass == !!(flags & PRC_LUTREVERSE) && (flags & PRC_CURVES))
+					for (int c = 0; c < 3; c++)
+						v[c] = curve(c + 1, curve(0, v[c]));
+				if (pass == !(flags & PRC_LUTREVERSE) && lut) {
+					float in[3];
+					for (int c = 0; c < 3; c++) /* log input: the Cineon encoding of the linear value */
+						in[c] = (flags & PRC_LUTLOG) ? (log10f(lin[c] > 1e-4f ? lin[c] : 1e-4f) * 300 + 685) / 1023 : v[c];
+					lut3d(lutId, in, o);
+					for (int c = 0; c < 3; c++)
+						v[c] += (o[c] - v[c]) * weight;
+				}
+			}
+			float a = p[3];
+			if ((flags & CH_CLAMPED) && (v[0] > 1 || v[1] > 1 || v[2] > 1)) {
+				v[0] = clamped[0] / 255.0f;
+				v[1] = clamped[1] / 255.0f;
+				v[2] = clamped[2] / 255.0f;
+			}
+			if (flags & (CH_RED | CH_GREEN | CH_BLUE))
+				for (int c = 0; c < 3; c++)
+					if (!(flags & (CH_RED << 2 * c)))
+						v[c] = 0;
+			for (int c = 0; c < 3; c++)
+				if (flags & (CH_RED_INT << 2 * c)) {
+					float g = v[c];
+					v[0] = v[1] = v[2] = g;
+				}
+			if (flags & CH_ALPHA_INT)
+				v[0] = v[1] = v[2] = a;
+			d[0] = byte(v[2]);
+			d[1] = byte(v[1]);
+			d[2] = byte(v[0]);
+			d[3] = (flags & CH_RGB) ? byte(a) : 255;
+		}
+	for (int s = 0; s < 3 && progress; s++)
+		if (4 + s < count && values[4 + s] > 0)
+			progress(s, 1.0f);
+	(void)iccId;
+	return 1;
+}
+
+/* Writes filename by its extension: .hdr the float pixels of id, .png/.bmp/.tga/.jpg the w x h
+ * processed BGRA rows. 0 on failure or an unknown extension. */
+int SaveImageFile(int id, const char *cacheFile, const char *filename, const uint8_t *bgra, int stride, int w, int h)
+{
+	char path[1024];
+	fixpath(path, filename, sizeof path);
+	const char *dot = strrchr(path, '.');
+	const char *ext = dot ? dot + 1 : "";
+	if (!strcasecmp(ext, "hdr")) {
+		Image *i = ensure(id, cacheFile);
+		return i && stbi_write_hdr(path, i->w, i->h, 4, i->px);
+	}
+	uint8_t *rgba = malloc((size_t)w * h * 4);
+	for (int y = 0; y < h; y++)
+		for (int x = 0; x < w; x++) {
+			const uint8_t *s = bgra + (size_t)y * stride + 4 * x;
+			uint8_t *d = rgba + 4 * ((size_t)y * w + x);
+			d[0] = s[2];
+			d[1] = s[1];
+			d[2] = s[0];
+			d[3] = s[3];
+		}
+	int ok = 0;
+	if (!strcasecmp(ext, "png"))
+		ok = stbi_write_png(path, w, h, 4, rgba, w * 4);
+	else if (!strcasecmp(ext, "bmp"))
+		ok = stbi_write_bmp(path, w, h, 4, rgba);
+	else if (!strcasecmp(ext, "tga"))
+		ok = stbi_write_tga(path, w, h, 4, rgba);
+	else if (!strcasecmp(ext, "jpg") || !strcasecmp(ext, "jpeg"))
+		ok = stbi_write_jpg(path, w, h, 4, rgba, 95);
+	free(rgba);
+	return ok;
 }

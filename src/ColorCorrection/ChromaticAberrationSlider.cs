@@ -129,11 +129,11 @@ namespace VFBPlus2.ColorCorrection
 
         public override void ResetValue()
         {
-            // ChannelsChanged is suppressed while all channels are switched back on, so a reset
-            // raises no channel events before base.ResetValue runs.
+            // All channels are switched back on with one ChannelsChanged, not one per channel.
             ignoreCheckEvents = true;
             UseR = UseG = UseB = true;
             ignoreCheckEvents = false;
+            OnChannelsChanged();
             base.ResetValue();
         }
     }

@@ -537,6 +537,30 @@ namespace VFBPlus2.ColorCorrection
             set { curvesInfo = value; }
         }
 
+        /// <summary>
+        /// Rebuilds the four curve tables from CurvesInfo, sampled as the Curves panel's curves.
+        /// </summary>
+        internal void RebuildCurveLuts()
+        {
+            for (int i = 0; i < 4; i++)
+                SetCurveLut(i, new CubicSpline(curvesInfo.Points[i], 5000));
+        }
+
+        /// <summary>
+        /// Curve index 0 is master and 1 to 3 are red, green and blue; any other index changes
+        /// nothing. Each table is rebuilt at its current length.
+        /// </summary>
+        internal void SetCurveLut(int index, CubicSpline spline)
+        {
+            switch (index)
+            {
+                case 0: RGB_LUT = spline.GetLutValues(RGB_LUT.Length); break;
+                case 1: R_LUT = spline.GetLutValues(R_LUT.Length); break;
+                case 2: G_LUT = spline.GetLutValues(G_LUT.Length); break;
+                case 3: B_LUT = spline.GetLutValues(B_LUT.Length); break;
+            }
+        }
+
 
         public bool VignetteEnabled
         {
@@ -1070,8 +1094,9 @@ namespace VFBPlus2.ColorCorrection
         /// <summary>
         /// Copies the settings into a new instance. The first block writes fields directly, and the
         /// later ones go through setters, so their clamps and valid-flag resets apply. The
-        /// Cube3DLUT instance is shared with the source rather than reloaded. IccTransformId is not
-        /// copied, so the clone holds no ICC transform until LoadIccProfile runs.
+        /// Cube3DLUT instance is shared with the source rather than reloaded, and the curve tables
+        /// are rebuilt from the curves. IccTransformId is not copied, so the clone holds no ICC
+        /// transform until LoadIccProfile runs.
         /// </summary>
         public object Clone()
         {
@@ -1152,6 +1177,7 @@ namespace VFBPlus2.ColorCorrection
             // The direct field writes above skip the setters that rebuild the matrix, so it is
             // rebuilt once here from the copied values.
             ci.UpdateColorMatrix();
+            ci.RebuildCurveLuts();
 
             return ci;
         }
@@ -1276,8 +1302,10 @@ namespace VFBPlus2.ColorCorrection
             this.chromaticBlue = source.chromaticBlue;
             this.LUT3DFile = source.lut3DFile;
             this.LUTisLogarithmic = source.LUTisLogarithmic;
-            // Cloned so that later curve edits on this instance leave source unchanged.
+            // Cloned so that later curve edits on this instance leave source unchanged; the
+            // tables are rebuilt from it.
             this.CurvesInfo = source.CurvesInfo.Clone() as CurvesInfo;
+            RebuildCurveLuts();
         
 
         

@@ -83,7 +83,7 @@ namespace VFBPlus2.ColorCorrection
             using (XmlTextWriter tw = new XmlTextWriter(ms, Helpers.UTF8))
             {
                 xml.Serialize(tw, this);
-                return Helpers.EncodeBase64(ms.GetBuffer());
+                return Helpers.EncodeBase64(ms.ToArray());
             }
         }
 
@@ -103,7 +103,14 @@ namespace VFBPlus2.ColorCorrection
                 tr.XmlResolver = null;
                 ColorInfoByViewContainer c = (ColorInfoByViewContainer)xml.Deserialize(tr);
                 // The whole dictionary is replaced, so entries absent from the string are dropped.
+                // Each info then rebuilds what the string does not hold.
                 this.colorInfos = c.colorInfos;
+                foreach (ColorInfo ci in colorInfos.Values)
+                {
+                    ci.Load3DLut();
+                    ci.LoadIccProfile();
+                    ci.RebuildCurveLuts();
+                }
             }
         }
     }

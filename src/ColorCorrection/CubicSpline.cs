@@ -103,14 +103,14 @@ namespace VFBPlus2.ColorCorrection
         }
 
         /// <summary>
-        /// Entry i takes the first sample with X &gt;= i/lutSize, without interpolation; e.g.
-        /// lutSize 256, entry 128 reads x 0.5. lastIdx carries over because x only grows.
+        /// Entry i takes the first sample with X &gt;= i/(lutSize-1), without interpolation; e.g.
+        /// lutSize 257, entry 128 reads x 0.5. lastIdx carries over because x only grows.
         /// </summary>
         public float[] GetLutValues(int lutSize)
         {
             float[] r = new float[lutSize];
             int lastIdx = 0;
-            float lutSizef = lutSize;
+            float lutSizef = lutSize - 1;
             for (int i = 0; i < lutSize-1; i++)
             {
                 float x = ((float)i) / lutSizef;

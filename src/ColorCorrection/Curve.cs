@@ -40,10 +40,6 @@ namespace VFBPlus2.ColorCorrection
 		{
 			return Spline.GetNValues( w, w, h );
 		}
-		internal float[] GetLutValues( int lutSize )
-		{
-			return Spline.GetLutValues( lutSize );
-		}
 
 		internal RectangleF[] GetPointsDisplayBounds( int w, int h, int ptSize )
 		{
@@ -59,9 +55,9 @@ namespace VFBPlus2.ColorCorrection
 		}
 
 		/// <summary>
-		/// Returns the target's index after sorting, then nudges points sharing an X by 0.001 so
-		/// the spline gets distinct X values. At X == 1 the other point is moved left, so X stays
-		/// at most 1.
+		/// Returns the target's index after sorting, then nudges the second of two points sharing
+		/// an X right by 0.001 so the spline gets distinct X values in order. At X == 1 the first
+		/// is moved left instead, so X stays at most 1.
 		/// </summary>
 		int SortPoints( PointF targetPoint )
 		{
@@ -71,20 +67,10 @@ namespace VFBPlus2.ColorCorrection
 			{
 				if( Points[ i ].X == Points[ i + 1 ].X )
 				{
-					if( comparer.Compare( Points[ i ], Points[ i + 1 ] ) == -1 )
-					{
-						if( Points[ i ].X == 1 )
-							Points[ i + 1 ] = new PointF( Points[ i + 1 ].X - 0.001f, Points[ i + 1 ].Y );
-						else
-							Points[ i ] = new PointF( Points[ i ].X + 0.001f, Points[ i ].Y );
-					}
+					if( Points[ i ].X == 1 )
+						Points[ i ] = new PointF( Points[ i ].X - 0.001f, Points[ i ].Y );
 					else
-					{
-						if( Points[ i ].X == 1 )
-							Points[ i ] = new PointF( Points[ i ].X - 0.001f, Points[ i ].Y );
-						else
-							Points[ i + 1 ] = new PointF( Points[ i + 1 ].X + 0.001f, Points[ i + 1 ].Y );
-					}
+						Points[ i + 1 ] = new PointF( Points[ i + 1 ].X + 0.001f, Points[ i + 1 ].Y );
 				}
 			}
 			Spline.Points = this.Points;

@@ -156,8 +156,9 @@ namespace VFBPlus2.ColorCorrection
                 for (int j = 0; j < numPoints; j++)
                 {
                     // Only the low bytes are read, so a saved 127 comes back as about 0.498, not
-                    // 0.5.
-                    curvesInfo.Points[i].Add(new PointF(bytes[k+2]/255f, bytes[k]/255f));
+                    // 0.5. Points the save truncated onto the previous X are dropped.
+                    if (j == 0 || bytes[k+2] != bytes[k-2])
+                        curvesInfo.Points[i].Add(new PointF(bytes[k+2]/255f, bytes[k]/255f));
                     k+=4;
                 }
 		    }

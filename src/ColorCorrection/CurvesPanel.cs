@@ -98,19 +98,12 @@ namespace VFBPlus2.ColorCorrection
         }
 
         /// <summary>
-        /// Curve index 0 is master and 1 to 3 are red, green and blue; any other index changes
-        /// nothing. Each table is rebuilt at its current length, and the image redraws only when
-        /// updateImage is true.
+        /// Rebuilds the changed curve's table in CCInfo; the image redraws only when updateImage
+        /// is true.
         /// </summary>
         void curveControl_Changed(Curve c, bool updateImage)
         {
-            switch (c.Index)
-            {
-                case 0: CCInfo.RGB_LUT = c.GetLutValues(CCInfo.RGB_LUT.Length); break;
-                case 1: CCInfo.R_LUT = c.GetLutValues(CCInfo.R_LUT.Length); break;
-                case 2: CCInfo.G_LUT = c.GetLutValues(CCInfo.G_LUT.Length); break;
-                case 3: CCInfo.B_LUT = c.GetLutValues(CCInfo.B_LUT.Length); break;
-            }
+            CCInfo.SetCurveLut(c.Index, c.Spline);
             if (updateImage)
             {
                 Root.VFB.OnColorCorrectionChanged();

@@ -481,6 +481,9 @@ namespace VFBPlus2.ColorCorrection
 
 		internal override void UpdateUI()
 		{
+			// A depth file not loaded yet is loaded first, so it is listed below.
+			if (CCInfo.ZSourceType == DoFZSourceType.External)
+				DofManager.IsZSourceValid(CCInfo, Root.CCHostForm.Image);
 			base.UpdateUI();
 			// With events ignored, the assignments below only update the controls. The source
 			// fields in CCInfo are corrected directly, without reprocessing.
@@ -521,7 +524,7 @@ namespace VFBPlus2.ColorCorrection
 					// External sources are stored by full path but listed by title. The path is
 					// swapped for the title so the combo lookup can match it.
 					for (int i = 0; i < DofManager.AdditionalZSources.Count; i++)
-						if (string.Equals(DofManager.AdditionalZSources[i].FullPath, CCInfo.ZSourceName))
+						if (string.Equals(DofManager.AdditionalZSources[i].FullPath, CCInfo.ZSourceName, StringComparison.InvariantCultureIgnoreCase))
 						{
 							zSource = DofManager.AdditionalZSources[i].TitleString; break;
 						}
@@ -532,7 +535,7 @@ namespace VFBPlus2.ColorCorrection
 					int index = cmbZSource.Items.IndexOf(zSource);
 					// Indexes above elements.Count - 1 lie past the element entries, so they are
 					// additional file sources.
-					if (image != null && index > image.elements.Count - 1)
+					if (image == null || index > image.elements.Count - 1)
 					{
 						CCInfo.ZSourceType = DoFZSourceType.External;
 					}

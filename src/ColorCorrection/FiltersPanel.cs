@@ -486,6 +486,9 @@ namespace VFBPlus2.ColorCorrection
 		#region Updating UI
 		internal override void UpdateUI()
 		{
+			// A glare file not loaded yet is loaded first, so it is listed below.
+			if (CCInfo.GlareSourceType == 2)
+				GlareManager.IsGlareSourceValid(CCInfo, Root.CCHostForm.Image);
 			// Suppresses the change handlers while controls are loaded from CCInfo, so that
 			// loading does not write back or reprocess; must be cleared before base.UpdateUI.
 			ignoreEvents = true;
@@ -536,8 +539,8 @@ namespace VFBPlus2.ColorCorrection
 					for (int i = 0; i < GlareManager.AdditionalGlareSources.Count; i++)
 					{
 						// File sources are stored by full path but listed by title, so the path is
-						// translated to the title for lookup; the match is case sensitive here.
-						if (String.Equals(GlareManager.AdditionalGlareSources[i].FullPath, CCInfo.GlareSourceName))
+						// translated to the title for lookup.
+						if (String.Equals(GlareManager.AdditionalGlareSources[i].FullPath, CCInfo.GlareSourceName, StringComparison.InvariantCultureIgnoreCase))
 						{
 							selectionString = GlareManager.AdditionalGlareSources[i].TitleString;
 							break;

@@ -69,6 +69,21 @@ namespace VFBPlus2.ColorCorrection
             this.Invalidate();
         }
 
+        /// <summary>
+        /// Fed with the shown bitmap; while rendering with disableHistogramOnRender it is disabled
+        /// instead.
+        /// </summary>
+        internal unsafe void UpdateHistogram(Bitmap bitmap)
+        {
+            Disabled = Root.Settings.disableHistogramOnRender && Root.IsRendering;
+            if (disabled)
+                return;
+            BitmapData d = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height),
+                ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            UpdateHistogram((byte*)d.Scan0.ToPointer(), d.Stride, d.Height);
+            bitmap.UnlockBits(d);
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             if (!disabled && hstBitmap != null)

@@ -341,7 +341,8 @@ namespace VFBPlus2.Controls
 
 		protected override void OnClosing( CancelEventArgs e )
 		{
-			if( suppressClosing == true )
+			// A dialog is closed as it is: Mono re-enables the other windows only when it closes.
+			if( suppressClosing == true && !Modal )
 			{
 				// Hides instead of closing, so the window is not disposed and can be shown again.
 				e.Cancel = true;

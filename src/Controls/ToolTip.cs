@@ -18,6 +18,8 @@ namespace VFBPlus2.Controls
 			StartPosition = FormStartPosition.Manual;
 			TopMost = true;
 			DoubleBuffered = true;
+			// A handle from the start lets timers marshal through the tip to the UI thread.
+			CreateHandle();
 		}
 
 		protected override bool ShowWithoutActivation

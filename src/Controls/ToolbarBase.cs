@@ -74,6 +74,8 @@ namespace VFBPlus2.Controls
             flyoffArrowPen.Alignment = PenAlignment.Inset;
 
             toolTip = new ToolTip();
+            // The hold ends in the flyoff menu window, which must open on the UI thread.
+            clickTimer.SynchronizingObject = toolTip;
         }
 
         protected virtual void OnLayout()
@@ -463,6 +465,9 @@ namespace VFBPlus2.Controls
                         {
                             base.WndProc(ref m);
 
+                            // The tip opens below the hovered control, as a mouse move keeps it.
+                            if (mouseOverControl != null)
+                                toolTip.Location = ClientToScreen(mouseOverControl.Bounds.Location + new Size(0, mouseOverControl.Height + this.xPadding));
                             OnMouseHover();
 
                             // Hover tracking fires only once, so it is requested again to get the

@@ -8,11 +8,7 @@ using Rm = VFBPlus2.Stamper.Resources;
 
 namespace VFBPlus2.Stamper
 {
-	/// <summary>
-	/// Edits the selected image layers: file, opacity, size in percent of the image, tiling and
-	/// tile spacing. Every edit goes to all selected layers; a spinner whose layers differ is
-	/// shown cleared.
-	/// </summary>
+	// Edits the selected image layers; a spinner whose layers differ is shown cleared.
 	public class ImageLayerPanel : StamperPanel
 	{
 		private PathLabel labFile;
@@ -31,10 +27,7 @@ namespace VFBPlus2.Stamper
 
 		private List<StamperLayer> Layers { get { return Root.VFB.StampingInfo.Layers; } }
 
-		/// <summary>
-		/// Grid rows index Layers directly, and every selected row is an image layer while this
-		/// panel is shown.
-		/// </summary>
+		// Grid rows index Layers; every selected row is an image layer while the panel is shown.
 		private List<StamperImageLayer> SelectedLayers
 		{
 			get
@@ -86,10 +79,7 @@ namespace VFBPlus2.Stamper
 			Root.VFB.Invalidate();
 		}
 
-		/// <summary>
-		/// A layer with a locked aspect (width / height) follows with its height, which is then
-		/// shown again.
-		/// </summary>
+		// A layer with a locked aspect (width / height) follows with its height.
 		private void spnWidth_ValueChanged(object sender, EventArgs e)
 		{
 			foreach (StamperImageLayer layer in SelectedLayers)
@@ -159,10 +149,7 @@ namespace VFBPlus2.Stamper
 				layer.SpacingLockAspect = chkSpacingLock.Checked;
 		}
 
-		/// <summary>
-		/// Shows the first selected layer's value with the handler detached, so showing never
-		/// writes back; a spinner is cleared when the selected layers differ.
-		/// </summary>
+		// Shows the first selected layer's value with the handler detached, cleared when they differ.
 		private void ShowValue(Spinner spn, EventHandler handler, Func<StamperImageLayer, int> get)
 		{
 			List<StamperImageLayer> layers = SelectedLayers;
@@ -180,9 +167,7 @@ namespace VFBPlus2.Stamper
 			chk.CheckedChanged += handler;
 		}
 
-		/// <summary>
-		/// Loads the controls from the selected layers; at least one row must be selected.
-		/// </summary>
+		// Loads the controls from the selected layers; at least one row must be selected.
 		internal void UpdatePanel()
 		{
 			StamperImageLayer first = SelectedLayers[0];
@@ -198,10 +183,11 @@ namespace VFBPlus2.Stamper
 			spnSpacingWidth.Enabled = spnSpacingHeight.Enabled = chkSpacingLock.Enabled = first.Tile;
 		}
 
-		private Spinner NewSpinner(int x, int y, int min, int max, EventHandler handler)
+		private Spinner NewSpinner(string name, int x, int y, int min, int max, EventHandler handler)
 		{
 			Spinner spn = new Spinner
 			{
+				Name = name,
 				DecimalPlaces = 0,
 				Increment = 1,
 				Maximum = max,
@@ -237,15 +223,15 @@ namespace VFBPlus2.Stamper
 				Size = Dpi.Scale(new Size(25, 22))
 			};
 			btnBrowse.Click += btnBrowse_Click;
-			spnOpacity = NewSpinner(120, 42, 0, 100, spnOpacity_ValueChanged);
-			spnWidth = NewSpinner(120, 68, 1, 9999, spnWidth_ValueChanged);
-			spnHeight = NewSpinner(277, 68, 1, 9999, spnHeight_ValueChanged);
+			spnOpacity = NewSpinner("spnOpacity", 120, 42, 0, 100, spnOpacity_ValueChanged);
+			spnWidth = NewSpinner("spnWidth", 120, 68, 1, 9999, spnWidth_ValueChanged);
+			spnHeight = NewSpinner("spnHeight", 277, 68, 1, 9999, spnHeight_ValueChanged);
 			chkLockAspect = new CheckBox { Text = "Lock aspect", AutoSize = true, Location = Dpi.Scale(new Point(8, 92)) };
 			chkLockAspect.CheckedChanged += chkLockAspect_CheckedChanged;
 			chkTile = new CheckBox { Text = "Tile", AutoSize = true, Location = Dpi.Scale(new Point(8, 118)) };
 			chkTile.CheckedChanged += chkTile_CheckedChanged;
-			spnSpacingWidth = NewSpinner(120, 146, 0, 9999, spnSpacingWidth_ValueChanged);
-			spnSpacingHeight = NewSpinner(277, 146, 0, 9999, spnSpacingHeight_ValueChanged);
+			spnSpacingWidth = NewSpinner("spnSpacingWidth", 120, 146, 0, 9999, spnSpacingWidth_ValueChanged);
+			spnSpacingHeight = NewSpinner("spnSpacingHeight", 277, 146, 0, 9999, spnSpacingHeight_ValueChanged);
 			chkSpacingLock = new CheckBox { Text = "Lock spacing aspect", AutoSize = true, Location = Dpi.Scale(new Point(8, 170)) };
 			chkSpacingLock.CheckedChanged += chkSpacingLock_CheckedChanged;
 

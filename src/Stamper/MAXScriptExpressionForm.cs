@@ -5,10 +5,7 @@ using VFBPlus2.Controls;
 
 namespace VFBPlus2.Stamper
 {
-	/// <summary>
-	/// Asks for a script expression for a text layer. After ShowDialog, tb holds the expression, or
-	/// nothing if the dialog was cancelled.
-	/// </summary>
+	// Asks for a text layer's script expression; after ShowDialog tb holds it, or "" when cancelled.
 	internal class MAXScriptExpressionForm : FloatingWindow
 	{
 		internal TextBox tb;

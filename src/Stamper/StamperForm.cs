@@ -1000,6 +1000,9 @@ namespace VFBPlus2.Stamper
 
         private void cmbLayerAlign_SelectedIndexChanged(object sender, EventArgs e)
         {
+            // Detached, so zeroing the spinners does not zero the offsets of every selected layer.
+            spnLayerOffsetX.ValueChanged -= spnLayerOffsetX_ValueChanged;
+            spnLayerOffsetY.ValueChanged -= spnLayerOffsetY_ValueChanged;
             foreach (DataGridViewRow R in layersGV.SelectedRows)
             {
                 var L = Layers[R.Index];
@@ -1014,6 +1017,8 @@ namespace VFBPlus2.Stamper
                     L.Offset = new Point(0, 0);
                 }
             }
+            spnLayerOffsetX.ValueChanged += spnLayerOffsetX_ValueChanged;
+            spnLayerOffsetY.ValueChanged += spnLayerOffsetY_ValueChanged;
             Root.VFB.Invalidate();
         }
 

@@ -361,6 +361,10 @@ namespace VFBPlus2.Stamper
             // afterwards so the source's stored ratio wins.
             l.LockAspect = this.lockAspect;
             l.Aspect = this.aspect;
+            l.SpacingWidth = this.spacingWidth;
+            l.SpacingHeight = this.spacingHeight;
+            l.SpacingLockAspect = this.spacingLockAspect;
+            l.SpacingAspect = this.spacingAspect;
             return l;
         }
 

@@ -482,8 +482,8 @@ namespace VFBPlus2.Stamper
                 style = style | FontStyle.Underline;
             }
 
+            // The font keeps using the family object (under Mono a disposed one breaks the path).
             font = new Font(testFamily, size, style);
-            testFamily.Dispose();
         }
 
         public override Color GetIconColor()

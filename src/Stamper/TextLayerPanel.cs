@@ -219,7 +219,7 @@ namespace VFBPlus2.Stamper
 			foreach (DataGridViewRow row in layersGV.SelectedRows)
 			{
 				StamperTextLayer l = Layers[row.Index] as StamperTextLayer;
-				l.Size = (int)spnSize.Value;
+				l.Size = spnSize.FloatValue;
 			}
 
 			Root.VFB.Invalidate();
@@ -515,6 +515,7 @@ namespace VFBPlus2.Stamper
 				if (layer.GlowEnabled != chkGlow.Checked) chkGlow.CheckState = CheckState.Indeterminate;
 				if (layer.GlowWidth != spnGlowWidth.IntValue) spnGlowWidth.Clear();
 				if (layer.GlowColor != pnlGlowColor.BackColor) pnlGlowColor.BackColor = Color.Transparent;
+				if (layer.GlowOpacity != spnGlowOpacity.IntValue) spnGlowOpacity.Clear();
 				if (layer.DropEnabled != chkShadow.Checked) chkShadow.CheckState = CheckState.Indeterminate;
 				if (layer.DropDistance != spnShadowDistance.IntValue) spnShadowDistance.Clear();
 				if (layer.DropColor != pnlShadowColor.BackColor) pnlShadowColor.BackColor = Color.Transparent;

@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+using VFBPlus2;
+
+namespace HostExample
+{
+	/// <summary>
+	/// The host's part only: its main window, frame-buffer windows laid out as the plug-in reads
+	/// them, Root.Initialize, the Root object, and one host call per line of standard input.
+	/// </summary>
+	static class Program
+	{
+		[DllImport("libuser32.so")]
+		static extern void StandInSetClassName(IntPtr hwnd, string name);
+		[DllImport("libuser32.so")]
+		static extern IntPtr SendMessageW(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam);
+
+		static Form main;
+		static Root root;
+		static readonly List<Control> toolbars = new List<Control>();
+
+		static readonly Dictionary<string, Func<string>> getters = new Dictionary<string, Func<string>>
+		{
+			{ "cc", () => root.GetCurrentCCString() },
+			{ "views", () => root.GetColorInfoByViewContainerString() },
+			{ "stamp", () => root.GetCurrentStamperString() },
+			{ "farm", () => root.GetBackburnerOutputSettings() },
+		};
+
+		static readonly Dictionary<string, Action<string>> setters = new Dictionary<string, Action<string>>
+		{
+			{ "cc", s => root.SetCurrentCCString(s) },
+			{ "views", s => root.SetColorInfoByViewContainserString(s) },
+			{ "stamp", s => root.SetCurrentStamperString(s) },
+			{ "farm", s => root.SetBackburnerOutputSettings(s) },
+		};
+
+		// One host call per line: the first word picks the call, the rest are its arguments.
+		static readonly Dictionary<string, Func<string[], object>> calls = new Dictionary<string, Func<string[], object>>
+		{
+			{ "window", a => { root.ImageViewerVisible(NewFrameBuffer()); return "attached"; } },
+			{ "click", a => Click(toolbars[I(a[1])].Handle, I(a[2]), I(a[3])) },
+			{ "get", a => getters[a[1]]() },
+			{ "set", a => { setters[a[1]](string.Join(" ", a, 2, a.Length - 2)); return "ok"; } },
+			{ "command", a => a.Length > 3 ? root.Command(I(a[1]), I(a[2]), string.Join(" ", a, 3, a.Length - 3))
+				: a.Length > 2 ? root.Command(I(a[1]), I(a[2])) : root.Command(I(a[1])) },
+			{ "float", a => root.FloatCommand(I(a[1]), float.Parse(a[2])) },
+			{ "string", a => root.StringCommand(I(a[1]), I(a[2])) },
+			{ "frame", a => { root.SetFrame(I(a[1])); return "ok"; } },
+			{ "shutdown", a => { root.OnShutdown(); Application.Exit(); return "ok"; } },
+		};
+
+		static int I(string s) { return int.Parse(s); }
+
+		[STAThread]
+		static void Main()
+		{
+			main = new Form { Text = "Host", StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 560, 300, 200) };
+			main.Show();
+			Print("Initialize", Root.Initialize(main.Handle, false));
+			Root.SystemInfo.SetMaxInfo("16 GB", "2024", "26000");
+			root = new Root();
+			root.ImageViewerVisible(NewFrameBuffer());
+			Print("ImageViewerVisible", "attached");
+			new Thread(ReadLines) { IsBackground = true }.Start();
+			Application.Run(main);
+		}
+
+		/// <summary>
+		/// A frame-buffer window; its children in z-order: [0] image window, [1] rollout B,
+		/// [2] rollout A, [3] toolbar window with the host's twelve buttons.
+		/// </summary>
+		static IntPtr NewFrameBuffer()
+		{
+			int n = toolbars.Count;
+			Form fb = new Form { Text = "Frame buffer " + n, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(640 * n, 0, 620, 540) };
+			Panel toolbar = new Panel { Bounds = new Rectangle(0, 0, 620, 32) };
+			for (int i = 0; i < 12; i++)
+			{
+				Button b = new Button { Bounds = new Rectangle(4 + 26 * i, 4, 24, 24), Text = i.ToString() };
+				string name = i == 10 ? "show overlays" : i == 11 ? "show UI" : "button " + i;
+				b.Click += (s, e) => Print("host", name + " pressed");
+				toolbar.Controls.Add(b);
+			}
+			Control rolloutA = new Panel { Bounds = new Rectangle(0, 32, 200, 40), BackColor = Color.DarkKhaki };
+			Control rolloutB = new Panel { Bounds = new Rectangle(420, 32, 200, 40), BackColor = Color.DarkSeaGreen };
+			Control image = new Panel { Bounds = new Rectangle(0, 72, 620, 468), BackColor = Color.DimGray };
+			fb.Controls.AddRange(new Control[] { image, rolloutB, rolloutA, toolbar });
+			fb.Show(main);
+			foreach (Control b in toolbar.Controls)
+				StandInSetClassName(b.Handle, "CustButton");
+			toolbars.Add(toolbar);
+			return fb.Handle;
+		}
+
+		// The user's click at a point of frame-buffer window N's toolbar.
+		static string Click(IntPtr hwnd, int x, int y)
+		{
+			IntPtr lParam = new IntPtr((y << 16) | x);
+			SendMessageW(hwnd, 0x201, new IntPtr(1), lParam);
+			SendMessageW(hwnd, 0x202, IntPtr.Zero, lParam);
+			return "clicked";
+		}
+
+		static void ReadLines()
+		{
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				string[] a = line.Trim().Split(' ');
+				if (a[0].Length > 0)
+					main.Invoke((Action)(() => Call(a)));
+			}
+		}
+
+		static void Call(string[] a)
+		{
+			try
+			{
+				Print(a[0], calls[a[0]](a));
+			}
+			catch (Exception e)
+			{
+				Print(a[0], "error: " + e.Message);
+			}
+		}
+
+		static void Print(string call, object result)
+		{
+			Console.WriteLine(call + ": " + result);
+			Console.Out.Flush();
+		}
+	}
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+using VFBPlus2.Controls;
+using Xunit;
+
+namespace VFBPlus2.Tests
+{
+	/// <summary>
+	/// The viewer attached to a frame-buffer window laid out as the host's (image window, rollouts,
+	/// toolbar), with two script bitmaps in the history; mouse input goes through the window.
+	/// </summary>
+	[Collection("Plugin")]
+	public class ViewerTests
+	{
+		[DllImport("VFBPlus2.dlx")]
+		static extern bool VfbPlusGetRegion(ref RegionHelper.RECTF r);
+		[DllImport("VFBPlus2.dlx")]
+		static extern bool VfbPlusSetRegion(RegionHelper.RECTF r);
+		[DllImport("VFBPlus2.dlx")]
+		static extern void InvokeEditRegion();
+
+		readonly VFB vfb = Root.VFB;
+
+		public ViewerTests(PluginFixture plugin)
+		{
+			if (Root.MainWindow.Handle == IntPtr.Zero)
+			{
+				Form host = new Form { ClientSize = new Size(800, 600) };
+				foreach (Rectangle r in new[] { new Rectangle(0, 30, 800, 400), new Rectangle(0, 430, 400, 170), new Rectangle(400, 430, 400, 170), new Rectangle(0, 0, 800, 30) })
+					host.Controls.Add(new Panel { Bounds = r });
+				host.Show();
+				Pump();
+				new Root().ImageViewerVisible(host.Handle);
+			}
+			Root.Toolbar.VFBPlusActive = true;
+			while (Root.History.Count < 2)
+				Root.History.AddMaxscriptBitmap();
+			vfb.Zoom = 1;
+			vfb.SetTranslationByPercentage(new PointF(0.5f, 0.5f));
+			Pump();
+		}
+
+		static void Pump()
+		{
+			for (int i = 0; i < 20; i++)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
+		}
+
+		void Send(int msg, Point p)
+		{
+			OverridenWindow.SendMessage(vfb.Handle, msg, IntPtr.Zero, new IntPtr(p.Y << 16 | p.X));
+			Pump();
+		}
+
+		Point Centre { get { return new Point(vfb.clientRect.Width / 2, vfb.clientRect.Height / 2); } }
+
+		[Fact]
+		public void ZoomShowsInTitle()
+		{
+			vfb.Zoom = 1.5f;
+			StringBuilder title = new StringBuilder(256);
+			OverridenWindow.GetWindowText(Root.MainWindow.Handle, title, title.Capacity);
+			Assert.EndsWith(", 150%", title.ToString());
+		}
+
+		[Fact]
+		public void SwapFromSplitMenuSwapsHistoryIndexes()
+		{
+			Root.History.SetA(0);
+			Root.History.SetB(1);
+			Root.Toolbar.btnSplit.InvokeFlyoff(4);
+			Assert.Equal(1, Root.History.IndexA);
+			Assert.Equal(0, Root.History.IndexB);
+			Assert.Same(Root.History.Images[1], vfb.ImageA);
+			Assert.True(vfb.SplitActive);
+		}
+
+		[Fact]
+		public void PickClickRaisesImageSpacePoint()
+		{
+			PointEventArgs picked = null;
+			EventHandler<PointEventArgs> h = (s, e) => picked = e;
+			vfb.PointPicked += h;
+			vfb.Zoom = 2;
+			vfb.PickMode = PickCommandMode.FocalPoint;
+			Send(0x201, new Point(Centre.X + 20, Centre.Y - 10));
+			Send(0x202, new Point(Centre.X + 20, Centre.Y - 10));
+			vfb.PickMode = PickCommandMode.None;
+			vfb.PointPicked -= h;
+			Size size = vfb.bitmapA.Size;
+			Assert.Equal(size, picked.BitmapSize);
+			Assert.Equal(new Point((int)Math.Floor(size.Width / 2f + (Centre.X - vfb.clientRect.Width / 2f + 20) / 2),
+				(int)Math.Floor(size.Height / 2f + (Centre.Y - vfb.clientRect.Height / 2f - 10) / 2)), picked.BitmapSpacePoint);
+		}
+
+		[Fact]
+		public void RegionDraggedInViewerReachesHost()
+		{
+			VfbPlusSetRegion(new RegionHelper.RECTF(RectangleF.FromLTRB(0.25f, 0.25f, 0.75f, 0.75f)));
+			InvokeEditRegion();
+			for (int i = 0; i < 10 && !vfb.EditingRegion; i++)
+				Pump();
+			Assert.True(vfb.ShowRegionRect);
+			Send(0x201, Centre);
+			Send(0x202, new Point(Centre.X + 64, Centre.Y + 48));
+			RegionHelper.RECTF r = new RegionHelper.RECTF();
+			VfbPlusGetRegion(ref r);
+			InvokeEditRegion();
+			Size size = vfb.bitmapA.Size;
+			Assert.Equal(0.25f + 64f / size.Width, r.l, 3);
+			Assert.Equal(0.75f + 48f / size.Height, r.b, 3);
+		}
+	}
+}
