@@ -26,15 +26,6 @@ namespace VFBPlus2.Tests
 
 		public ViewerTests(PluginFixture plugin)
 		{
-			if (Root.MainWindow.Handle == IntPtr.Zero)
-			{
-				Form host = new Form { ClientSize = new Size(800, 600) };
-				foreach (Rectangle r in new[] { new Rectangle(0, 30, 800, 400), new Rectangle(0, 430, 400, 170), new Rectangle(400, 430, 400, 170), new Rectangle(0, 0, 800, 30) })
-					host.Controls.Add(new Panel { Bounds = r });
-				host.Show();
-				Pump();
-				new Root().ImageViewerVisible(host.Handle);
-			}
 			Root.Toolbar.VFBPlusActive = true;
 			while (Root.History.Count < 2)
 				Root.History.AddMaxscriptBitmap();
