@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -18,10 +19,18 @@ namespace HostExample
 		static extern void StandInSetClassName(IntPtr hwnd, string name);
 		[DllImport("libuser32.so")]
 		static extern IntPtr SendMessageW(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam);
+		[DllImport("VFBPlus2.dlx")]
+		static extern int GrabViewport();
+		[DllImport("VFBPlus2.dlx")]
+		static extern void SetResolveCallback(Action cb);
+		[DllImport("VFBPlus2.dlx")]
+		static extern void InvokeEditRegion();
 
 		static Form main;
 		static Root root;
-		static readonly List<Control> toolbars = new List<Control>();
+		static readonly List<Control> toolbars = new List<Control>(), imageWindows = new List<Control>();
+		static readonly Dictionary<RendererType, string[]> rendererValues = new Dictionary<RendererType, string[]>();
+		static readonly Action resolve = Resolve;
 
 		static readonly Dictionary<string, Func<string>> getters = new Dictionary<string, Func<string>>
 		{
@@ -43,7 +52,8 @@ namespace HostExample
 		static readonly Dictionary<string, Func<string[], object>> calls = new Dictionary<string, Func<string[], object>>
 		{
 			{ "window", a => { root.ImageViewerVisible(NewFrameBuffer()); return "attached"; } },
-			{ "click", a => Click(toolbars[I(a[1])].Handle, I(a[2]), I(a[3])) },
+			{ "click", a => Click(toolbars[I(a[1])], I(a[2]), I(a[3])) },
+			{ "wheel", a => Wheel(imageWindows[I(a[1])], I(a[2]), I(a[3]), I(a[4])) },
 			{ "get", a => getters[a[1]]() },
 			{ "set", a => { setters[a[1]](string.Join(" ", a, 2, a.Length - 2)); return "ok"; } },
 			{ "command", a => a.Length > 3 ? root.Command(I(a[1]), I(a[2]), string.Join(" ", a, 3, a.Length - 3))
@@ -51,10 +61,42 @@ namespace HostExample
 			{ "float", a => root.FloatCommand(I(a[1]), float.Parse(a[2])) },
 			{ "string", a => root.StringCommand(I(a[1]), I(a[2])) },
 			{ "frame", a => { root.SetFrame(I(a[1])); return "ok"; } },
+			{ "renderer", a => AddRenderer(a[1], a.Length > 2 ? a[2] : "") },
+			{ "render", a => { Root.History.AddLiveEntry("scene.max", a.Length > 1 ? Root.History.Renderers[I(a[1])] : null, null); return Root.History.Count; } },
+			{ "renderframe", a => { root.PostRenderFrame(); return "ok"; } },
+			{ "renderend", a => { root.PostRender(); return "ok"; } },
+			{ "bake", a => { Root.History.AddLiveBake("scene.max", a.Length > 1 ? Root.History.Renderers[I(a[1])] : null, null); return "ok"; } },
+			{ "bakeclose", a => { Root.History.CloseImage(); return "ok"; } },
+			{ "grab", a => { GrabViewport(); Root.History.AddViewportGrab("scene.max"); return Root.History.Count; } },
+			{ "bitmap", a => Root.History.AddMaxscriptBitmap() },
+			{ "seta", a => { Root.History.SetA(I(a[1])); return "ok"; } },
+			{ "setb", a => { Root.History.SetB(I(a[1])); return "ok"; } },
+			{ "tracking", a => { root.MouseTrackingSupported = a[1] == "1"; return "ok"; } },
+			{ "region", a => { InvokeEditRegion(); return "ok"; } },
+			{ "maxinfo", a => { Root.SystemInfo.SetMaxInfo(a[1], a[2], a[3]); return "ok"; } },
 			{ "shutdown", a => { root.OnShutdown(); Application.Exit(); return "ok"; } },
 		};
 
 		static int I(string s) { return int.Parse(s); }
+
+		// "a=1,b=2": the renderer's property names, and the values the host gives for them.
+		static object AddRenderer(string name, string props)
+		{
+			string[] pairs = props.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+			int id = Root.History.Renderers.Count;
+			Root.History.AddRenderer(id, name, string.Join(",", Array.ConvertAll(pairs, p => p.Split('=')[0])));
+			rendererValues[Root.History.Renderers[id]] = Array.ConvertAll(pairs, p => p.Contains("=") ? p.Split('=')[1] : "");
+			return id;
+		}
+
+		// The host's answer to ResolveStamperParameters: the asked values of the asking entry.
+		static void Resolve()
+		{
+			foreach (ImageEntry e in Root.History.Images)
+				if (e.requestedProperties != null)
+					foreach (int i in e.requestedProperties)
+						e.RendererValues[i] = rendererValues[e.Renderer][i];
+		}
 
 		[STAThread]
 		static void Main()
@@ -63,6 +105,7 @@ namespace HostExample
 			main.Show();
 			Print("Initialize", Root.Initialize(main.Handle, false));
 			Root.SystemInfo.SetMaxInfo("16 GB", "2024", "26000");
+			SetResolveCallback(resolve);
 			root = new Root();
 			root.ImageViewerVisible(NewFrameBuffer());
 			Print("ImageViewerVisible", "attached");
@@ -94,16 +137,30 @@ namespace HostExample
 			foreach (Control b in toolbar.Controls)
 				StandInSetClassName(b.Handle, "CustButton");
 			toolbars.Add(toolbar);
+			imageWindows.Add(image);
 			return fb.Handle;
 		}
 
 		// The user's click at a point of frame-buffer window N's toolbar.
-		static string Click(IntPtr hwnd, int x, int y)
+		static string Click(Control toolbar, int x, int y)
 		{
 			IntPtr lParam = new IntPtr((y << 16) | x);
-			SendMessageW(hwnd, 0x201, new IntPtr(1), lParam);
-			SendMessageW(hwnd, 0x202, IntPtr.Zero, lParam);
+			// the pointer is where the user clicks: the toolbar polls it while a button is held
+			Cursor.Position = toolbar.PointToScreen(new Point(x, y));
+			SendMessageW(toolbar.Handle, 0x201, new IntPtr(1), lParam);
+			SendMessageW(toolbar.Handle, 0x202, IntPtr.Zero, lParam);
 			return "clicked";
+		}
+
+		// The user's mouse wheel (DELTA, 120 a notch) at a point of frame-buffer window N's image
+		// window: Mono gives X's wheel only to a focused window, which the host's never is.
+		static string Wheel(Control image, int x, int y, int delta)
+		{
+			Point p = image.PointToScreen(new Point(x, y));
+			Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+			xplat.GetMethod("SendMessage", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(IntPtr), xplat.Assembly.GetType("System.Windows.Forms.Msg"), typeof(IntPtr), typeof(IntPtr) }, null)
+				.Invoke(null, new object[] { image.Handle, 0x20A, new IntPtr(delta << 16), new IntPtr((p.Y << 16) | p.X) });
+			return "wheeled";
 		}
 
 		static void ReadLines()

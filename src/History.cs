@@ -488,10 +488,10 @@ namespace VFBPlus2
             // Keeps the last maxHistorySize names in sort order, still ascending. For example,
             // with files a to e and a limit of 3: sorting and reversing gives e,d,c,b,a; resizing
             // gives e,d,c; reversing again gives c,d,e.
+            Array.Sort(cacheFiles);
             if (cacheFiles.Length > Root.Settings.maxHistorySize)
             {
                 Logger.Log("Culling to {0}.", Root.Settings.maxHistorySize);
-                Array.Sort(cacheFiles);
                 Array.Reverse(cacheFiles);
                 Array.Resize(ref cacheFiles, Root.Settings.maxHistorySize);
                 Array.Reverse(cacheFiles);

@@ -2,7 +2,7 @@
  * the renderer with its frame buffer and the image engine. A plain stand-in, not a rebuild: every
  * export the plug-in imports, each doing the plainest thing that lets the plug-in run.
  * Strings are the ANSI forms. Environment: VFBPLUS_HOME, VFBPLUS_SLAVE, VFBPLUS_RENDER_SIZE,
- * VFBPLUS_OPEN_FILE, VFBPLUS_SAVE_FILE, VFBPLUS_BAKE_POLLS.
+ * VFBPLUS_OPEN_FILE, VFBPLUS_SAVE_FILE, VFBPLUS_BAKE_POLLS, VFBPLUS_CLIPBOARD_EMPTY.
  * Build: gcc -shared -fPIC -o VFBPlus2.dlx stubs/vfbplus2dlx.c -lm (stb from libstb-dev) */
 #include <stdio.h>
 #include <stdlib.h>
@@ -189,7 +189,7 @@ void SetTrackingCoordinates(int x, int y)
 }
 
 typedef struct { float l, t, r, b; } RECTF;
-static RECTF region;
+static RECTF region = { 0.25f, 0.25f, 0.75f, 0.75f };
 static int renderType, regionEditing;
 
 int VfbPlusGetRegion(RECTF *r)
@@ -218,8 +218,14 @@ void InvokeEditRegion(void)
 		renderType = 1;
 }
 
-/* the host has no renderer values to give: RendererValues stay as they are */
-void ResolveStamperParameters(void) {}
+/* the host fills the asked RendererValues through the callback it registers (stand-in only) */
+static void (*resolveCallback)(void);
+void SetResolveCallback(void (*cb)(void)) { resolveCallback = cb; }
+void ResolveStamperParameters(void)
+{
+	if (resolveCallback)
+		resolveCallback();
+}
 
 /* ---- images: float RGBA buffers by id ---- */
 
@@ -343,7 +349,19 @@ int GetImageOpenFilename(char *sb, int *w, int *h)
 	return 1;
 }
 
-int AddFromClipboard(int id, const char *filename, int *w, int *h) { return 0; }
+static Image *produce(int id, const char *filename, int type, const char *name, int zdepth, int alpha);
+
+/* VFBPLUS_CLIPBOARD_EMPTY=1: the clipboard holds no picture */
+int AddFromClipboard(int id, const char *filename, int *w, int *h)
+{
+	const char *s = getenv("VFBPLUS_CLIPBOARD_EMPTY");
+	if (s && atoi(s))
+		return 0;
+	Image *i = produce(id, filename, 0, "RGB", 0, 0);
+	*w = i->w;
+	*h = i->h;
+	return 1;
+}
 
 /* the procedural stand-in for every host picture: a gradient (R = x/w, G = y/h, B = 0.5, alpha
  * ramp), or a depth ramp for zdepth; sized by the render output size and quick-render factor */

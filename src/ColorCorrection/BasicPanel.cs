@@ -148,8 +148,8 @@ namespace VFBPlus2.ColorCorrection
 
 		/// <summary>
 		/// The shown pixel already carries the current balance (gain 1/balance per channel), so the
-		/// balance that makes it neutral is the old one times the shown colour, scaled to a maximum
-		/// of 1. A grey pixel leaves the balance as it is.
+		/// balance that makes it neutral is the old one times the shown colour, taken back through
+		/// gamma to linear, scaled to a maximum of 1. A grey pixel leaves it as it is.
 		/// </summary>
 		void VFB_PointPicked(object sender, PointEventArgs e)
 		{
@@ -160,9 +160,10 @@ namespace VFBPlus2.ColorCorrection
 				return;
 
 			Color c = bmp.GetPixel(p.X, p.Y);
-			float r = CCInfo.WhiteBalanceR * Math.Max((int)c.R, 1);
-			float g = CCInfo.WhiteBalanceG * Math.Max((int)c.G, 1);
-			float b = CCInfo.WhiteBalanceB * Math.Max((int)c.B, 1);
+			Func<int, float> lin = v => (float)Math.Pow(Math.Max(v, 1) / 255f, CCInfo.Gamma);
+			float r = CCInfo.WhiteBalanceR * lin(c.R);
+			float g = CCInfo.WhiteBalanceG * lin(c.G);
+			float b = CCInfo.WhiteBalanceB * lin(c.B);
 			float max = Math.Max(r, Math.Max(g, b));
 			SetWhiteBalance(r / max, g / max, b / max);
 		}

@@ -137,6 +137,7 @@ namespace VFBPlus2.ColorCorrection
 			sldAmount.Bounds = new Rectangle(8, inset + lineHeight, sldWidth, lineHeight - pad);
 			sldCompress.Bounds = new Rectangle(8, inset + lineHeight * 2, sldWidth, lineHeight - pad);
 			sldHighlights.Bounds = new Rectangle(8, inset + lineHeight * 3, sldWidth, lineHeight - pad);
+			sldFocalPoint.Anchor = sldAmount.Anchor = sldCompress.Anchor = sldHighlights.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 
 			chkHQ.CheckedChanged += chkHQ_CheckedChanged;
 			sldSides.ValueChanged += sldSides_ValueChanged;

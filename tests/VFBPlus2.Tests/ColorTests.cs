@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
 using VFBPlus2.ColorCorrection;
+using VFBPlus2.Controls;
 using Xunit;
 
 namespace VFBPlus2.Tests
@@ -141,6 +142,32 @@ namespace VFBPlus2.Tests
 			Assert.Equal(1, root.SetColorCommand(0x5230, 2f, 1f, 1f));
 			Assert.Equal(new float[] { 2f, 1f, 1f }, root.GetColorCommand(0x5220));
 			Assert.Equal(0.6f, CC.ColorMatrix12[0], 3);
+		}
+
+		[Fact]
+		public void WhitePointPickedInTheViewerMakesThePixelNeutral()
+		{
+			string png = FilePath("warm.png");
+			using (Bitmap b = new Bitmap(64, 48))
+			{
+				using (Graphics g = Graphics.FromImage(b))
+					g.Clear(Color.FromArgb(200, 60, 30));
+				b.Save(png, ImageFormat.Png);
+			}
+			Root.Toolbar.VFBPlusActive = true;
+			Assert.Equal(1, root.Command(0x2010, 0, png));
+			root.Command(0x3110, 1);
+			Root.VFB.Zoom = 1;
+			Root.VFB.SetTranslationByPercentage(new PointF(0.5f, 0.5f));
+			Root.VFB.PickMode = PickCommandMode.WhitePoint;
+			IntPtr centre = new IntPtr(Root.VFB.clientRect.Height / 2 << 16 | Root.VFB.clientRect.Width / 2);
+			OverridenWindow.SendMessage(Root.VFB.Handle, 0x201, IntPtr.Zero, centre);
+			OverridenWindow.SendMessage(Root.VFB.Handle, 0x202, IntPtr.Zero, centre);
+			Application.DoEvents();
+			Root.VFB.PickMode = PickCommandMode.None;
+			Color c = Root.VFB.bitmapA.GetPixel(32, 24);
+			Assert.InRange(c.R - c.B, -3, 3);
+			Assert.InRange(c.G - c.B, -3, 3);
 		}
 
 		// Slips (GAPS §5)
