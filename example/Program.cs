@@ -61,6 +61,8 @@ namespace HostExample
 			{ "float", a => root.FloatCommand(I(a[1]), float.Parse(a[2])) },
 			{ "string", a => root.StringCommand(I(a[1]), I(a[2])) },
 			{ "frame", a => { root.SetFrame(I(a[1])); return "ok"; } },
+			{ "setcolor", a => root.SetColorCommand(I(a[1]), float.Parse(a[2]), float.Parse(a[3]), float.Parse(a[4])) },
+			{ "getcolor", a => string.Join(" ", root.GetColorCommand(I(a[1]))) },
 			{ "renderer", a => AddRenderer(a[1], a.Length > 2 ? a[2] : "") },
 			{ "render", a => { Root.History.AddLiveEntry("scene.max", a.Length > 1 ? Root.History.Renderers[I(a[1])] : null, null); return Root.History.Count; } },
 			{ "renderframe", a => { root.PostRenderFrame(); return "ok"; } },

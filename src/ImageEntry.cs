@@ -127,7 +127,7 @@ namespace VFBPlus2
 			get
 			{
 				if (thumbnail == null && width > 0 && height > 0)
-					using (Bitmap b = Process(0, true, true, ccInfo.Gamma, ImageFlags.PRC_CHANNEL_RGB))
+					using (Bitmap b = Process(0, true, true, true, ccInfo.Gamma, ImageFlags.PRC_CHANNEL_RGB))
 						thumbnail = new Bitmap(b, Math.Max(1, width * 64 / height), 64);
 				return thumbnail;
 			}
@@ -391,7 +391,7 @@ namespace VFBPlus2
 		{
 			ImageFlags flags = channelFlags[(int)channel] | (Root.Settings.showClamped ? ImageFlags.PRC_CHANNEL_CLAMPED : 0);
 			bool gb = elements[element].type == ElementType.GBuffer;
-			return Process(element, !(gb && Root.Settings.disableCC_GB), true, gb && Root.Settings.disableGamma_GB ? 1f : ccInfo.Gamma, flags);
+			return Process(element, !(gb && Root.Settings.disableCC_GB), true, true, gb && Root.Settings.disableGamma_GB ? 1f : ccInfo.Gamma, flags);
 		}
 
 		/// <summary>
@@ -406,7 +406,7 @@ namespace VFBPlus2
 				gamma = s.useMaxGammaForOutput ? GetCurrentGamma() : ccInfo.Gamma;
 			if (!main && s.disableGamma_RE)
 				gamma = 1f;
-			Bitmap bmp = Process(element, applyCC && !s.disableCCOutput && (main || !s.disableCC_RE), !s.disableSRGBForOutput, gamma,
+			Bitmap bmp = Process(element, applyCC && !s.disableCCOutput && (main || !s.disableCC_RE), !s.disableSRGBForOutput, !s.disableIccOutput, gamma,
 				ImageFlags.PRC_CHANNEL_RGB);
 			StampingInfo stamp = Root.VFB.StampingInfo;
 			if (applyStamp && main && stamp.Active)
@@ -422,7 +422,7 @@ namespace VFBPlus2
 		/// Runs the native processing of an element into a new bitmap: the flags built from CCInfo,
 		/// stale curve tables uploaded, glare and depth-of-field sources prepared.
 		/// </summary>
-		Bitmap Process(int element, bool applyCC, bool srgb, float gamma, ImageFlags flags)
+		Bitmap Process(int element, bool applyCC, bool srgb, bool useIcc, float gamma, ImageFlags flags)
 		{
 			ColorInfo cc = ccInfo;
 			RenderElement e = elements[element];
@@ -451,7 +451,7 @@ namespace VFBPlus2
 					lut = cc.LUT3D.ID;
 					flags |= (cc.LUTisLogarithmic ? ImageFlags.PRC_LUTLOG : 0) | (cc.ReverseLutOrder ? ImageFlags.PRC_LUTREVERSE : 0);
 				}
-				if (cc.IccEnabled && !Root.Settings.disableIccOutput)
+				if (useIcc && cc.IccEnabled)
 					icc = cc.IccTransformId;
 				if (cc.ChromaticRed) flags |= ImageFlags.PRC_CARED;
 				if (cc.ChromaticGreen) flags |= ImageFlags.PRC_CAGREEN;

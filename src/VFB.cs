@@ -578,6 +578,7 @@ namespace VFBPlus2
 		void PaintStamp(Graphics g, RectangleF r)
 		{
 			GraphicsState state = g.Save();
+			g.SetClip(r);
 			g.TranslateTransform(r.X, r.Y);
 			g.ScaleTransform(r.Width / bitmapA.Width, r.Height / bitmapA.Height);
 			using (Pen line = new Pen(Root.Settings.controlsColor, 1f / zoom))
