@@ -71,6 +71,7 @@ namespace HostExample
 			{ "bakeclose", a => { Root.History.CloseImage(); return "ok"; } },
 			{ "grab", a => { GrabViewport(); Root.History.AddViewportGrab("scene.max"); return Root.History.Count; } },
 			{ "bitmap", a => Root.History.AddMaxscriptBitmap() },
+			{ "returnfromdock", a => { Root.FilmStripHostForm.ReturnFromDock(); return "ok"; } },
 			{ "seta", a => { Root.History.SetA(I(a[1])); return "ok"; } },
 			{ "setb", a => { Root.History.SetB(I(a[1])); return "ok"; } },
 			{ "tracking", a => { root.MouseTrackingSupported = a[1] == "1"; return "ok"; } },
