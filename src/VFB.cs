@@ -116,7 +116,7 @@ namespace VFBPlus2
 				imageA = value;
 				stampingInfo.Image = value;
 				BitmapAChanged();
-				Root.Toolbar.UpdateImageProperties();
+				Root.Toolbar.Update();
 				Root.CCHostForm.UpdateUI();
 			}
 		}
