@@ -116,7 +116,7 @@ namespace VFBPlus2
 				imageA = value;
 				stampingInfo.Image = value;
 				BitmapAChanged();
-				Root.Toolbar.Update();
+				Root.Toolbar.UpdateImageProperties();
 				Root.CCHostForm.UpdateUI();
 			}
 		}
@@ -293,6 +293,7 @@ namespace VFBPlus2
 		internal void RegisterHistory()
 		{
 			Root.History.ImageRemoved += History_ImageRemoved;
+			Root.History.ImageAdded += History_ImageAdded;
 			Root.IsRenderingChanged += Root_IsRenderingChanged;
 			renderTimer.Tick += renderTimer_Tick;
 			regionHelper = new RegionHelper(this);
@@ -326,6 +327,14 @@ namespace VFBPlus2
 				return;
 			r.UpdateEstimatedRenderTime();
 			BitmapAChanged();
+		}
+
+		/// <summary>
+		/// History.AddImage leaves the toolbar to the viewer: the buttons that need history are enabled.
+		/// </summary>
+		void History_ImageAdded(object sender, EventArgs e)
+		{
+			Root.Toolbar.Update();
 		}
 
 		void History_ImageRemoved(object sender, EventArgs e)
