@@ -184,6 +184,7 @@ namespace VFBPlus2
 				if (value && imageB == null && history.Count > 0)
 					ImageB = history.Images[Math.Max(0, Math.Min(history.IndexB, history.Count - 1))];
 				Invalidate();
+				Root.Toolbar.UpdateImageProperties();
 			}
 		}
 
