@@ -42,7 +42,12 @@ namespace VFBPlus2.Controls
 			ClientSize = new Size(s.Width + 6, s.Height + 4);
 			Invalidate();
 			if (!Visible)
+			{
+				// Disabled while shown, so that Mono's Show cannot give it the keyboard focus.
+				Enabled = false;
 				Show();
+				Enabled = true;
+			}
 		}
 
 		internal void ClearTip()

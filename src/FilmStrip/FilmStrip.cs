@@ -443,6 +443,11 @@ namespace VFBPlus2.FilmStrip {
 			UpdateWidths();
 		}
 
+		// Mono passes the arrow keys to OnKeyDown only when they are input keys.
+		protected override bool IsInputKey(Keys keyData) {
+			return keyData == Keys.Left || keyData == Keys.Right || base.IsInputKey(keyData);
+		}
+
 		protected override void OnKeyDown(KeyEventArgs e) {
 			base.OnKeyDown(e);
 
