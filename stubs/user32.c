@@ -299,14 +299,12 @@ intptr_t SendMessageW(Window w, int msg, intptr_t wp, intptr_t lp)
 BOOL LockWindowUpdate(Window w) { return 1; }
 Window SetFocus(Window w) { return 0; }
 BOOL SetForegroundWindow(Window w) { return 1; }
-Window SetParent(Window child, Window parent) { return 0; }
 BOOL TrackMouseEvent(void *tme) { return 1; }
 BOOL ShowScrollBar(Window w, int bar, BOOL show) { return 1; }
 BOOL GetScrollInfo(Window w, int bar, void *si) { return 0; }
 BOOL GetComboBoxInfo(Window w, void *info) { return 0; }
 intptr_t GetSystemMenu(Window w, BOOL revert) { return 0; }
 BOOL AppendMenu(intptr_t menu, int flags, intptr_t id, const char *text) { return 1; }
-BOOL InsertMenu(intptr_t menu, int pos, int flags, intptr_t id, const char *text) { return 1; }
 
 /* dwmapi: HRESULT DwmIsCompositionEnabled(BOOL*); no compositor here. */
 int DwmIsCompositionEnabled(BOOL *enabled) { *enabled = 0; return 0; }

@@ -328,7 +328,7 @@ namespace VFBPlus2.Controls
             clickTimer.Enabled = false;
 
             // The hold may already have ended, or the menu may already be open, by the time this
-            // fires on a timer thread.
+            // fires.
             if (heldControl != null && heldControl.IsFlyoff && !Root.FlyoffMenu.Visible)
             {
                 ShowFlyoff();

@@ -39,7 +39,6 @@ namespace VFBPlus2.Settings
 
 		public NewExternalApp()
 		{
-			suppressClosing = false;
 			StartPosition = FormStartPosition.CenterParent;
 			InitializeComponent();
 			ShowApp(new ExternalApplication());

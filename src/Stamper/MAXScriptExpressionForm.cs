@@ -15,7 +15,6 @@ namespace VFBPlus2.Stamper
 
 		public MAXScriptExpressionForm()
 		{
-			suppressClosing = false;
 			StartPosition = FormStartPosition.CenterScreen;
 			InitializeComponent();
 			InitColors();

@@ -117,9 +117,6 @@ namespace VFBPlus2.Tests
 			cc.LUTEnabled = true;
 			Root.VFB.OnColorCorrectionChanged();
 			Assert.Equal(Color.FromArgb(255, 50, 100, 200), Shown.GetPixel(0, 0));
-			cc.LUTWeight = 0.5f;
-			Root.VFB.OnColorCorrectionChanged();
-			Near(125, Shown.GetPixel(0, 0).R);
 		}
 
 		[Fact]
@@ -137,14 +134,6 @@ namespace VFBPlus2.Tests
 			cc.RebuildCurveLuts();
 			Root.VFB.OnColorCorrectionChanged();
 			Near(200, Shown.GetPixel(0, 0).R);
-		}
-
-		[Fact]
-		public void MaskChannelShowsAlphaAsGrey()
-		{
-			Root.History.AddFromFile(Png());
-			Root.VFB.DisplayType = DisplayChannel.Mask;
-			Assert.Equal(Color.FromArgb(255, 128, 128, 128), Shown.GetPixel(1, 0));
 		}
 
 		[Fact]

@@ -46,7 +46,7 @@ namespace VFBPlus2.Tests
 		}
 
 		[Fact]
-		public void SizeCheckOffersDeletionOnlyPastTheLimit()
+		public void RenderSlaveDeletesHistoryOnlyPastTheSizeLimit()
 		{
 			// A render slave deletes without asking where a user is offered the deletion.
 			SettingsClass settings = Root.Settings;

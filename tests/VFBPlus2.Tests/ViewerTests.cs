@@ -107,5 +107,45 @@ namespace VFBPlus2.Tests
 			Assert.Equal(0.25f + 64f / size.Width, r.l, 3);
 			Assert.Equal(0.75f + 48f / size.Height, r.b, 3);
 		}
+
+		[Fact]
+		public void FilmStripClickSetsARightClickSetsBFilterHidesOtherViewsAndItComesBackFromDock()
+		{
+			// The host gives its version before the film strip opens; before 2018 it has dock entries.
+			SystemInfo info = Root.SystemInfo;
+			string ram = info.TotalRAM, release = info.MaxRelease, version = info.MaxVersion;
+			Root.SystemInfo.SetMaxInfo("16 GB", "2017", "19000");
+			Root.History.DeleteAllEntries(true);
+			Root.History.AddMaxscriptBitmap();
+			Root.History.AddMaxscriptBitmap();
+			FilmStrip.FilmStrip strip = Root.FilmStrip;
+			FilmStrip.FilmStripHostForm host = Root.FilmStripHostForm;
+			host.Show();
+			Bitmap first = Root.History.Images[0].Thumbnail;
+			int second = first.Width * strip.Height / first.Height + 5;
+			Action<int, int> click = (msg, x) =>
+			{
+				OverridenWindow.SendMessage(strip.Handle, msg, IntPtr.Zero, new IntPtr(10 << 16 | x));
+				OverridenWindow.SendMessage(strip.Handle, msg + 1, IntPtr.Zero, new IntPtr(10 << 16 | x));
+				for (int i = 0; i < 20; i++)
+					Application.DoEvents();
+			};
+			click(0x201, 5);
+			Assert.Equal(0, Root.History.IndexA);
+			click(0x204, second);
+			Assert.True(Root.VFB.SplitActive);
+			Assert.Equal(1, Root.History.IndexB);
+			new Root().Command(0x4010, 0, "Nothing");
+			click(0x201, second);
+			Assert.Equal(0, Root.History.IndexA);
+			new Root().Command(0x4010, 0, null);
+			host.Hide();
+			host.Controls.Remove(strip);
+			host.ReturnFromDock();
+			Assert.True(host.Visible);
+			Assert.Same(host, strip.Parent);
+			host.Hide();
+			info.SetMaxInfo(ram, release, version);
+		}
 	}
 }
