@@ -25,12 +25,23 @@ namespace HostExample
 		static extern void SetResolveCallback(Action cb);
 		[DllImport("VFBPlus2.dlx")]
 		static extern void InvokeEditRegion();
+		[DllImport("VFBPlus2.dlx")]
+		static extern void SetGrabCallback(Action cb);
+		[DllImport("VFBPlus2.dlx")]
+		static extern void SetButtonCheckedCallback(ButtonChecked cb);
+		[DllImport("VFBPlus2.dlx")]
+		static extern void SetActiveCamera(string name, int nodeHandle);
+
+		delegate int ButtonChecked(IntPtr button);
 
 		static Form main;
 		static Root root;
 		static readonly List<Control> toolbars = new List<Control>(), imageWindows = new List<Control>();
 		static readonly Dictionary<RendererType, string[]> rendererValues = new Dictionary<RendererType, string[]>();
 		static readonly Action resolve = Resolve;
+		// The host's script adds a grab to the history once the host has grabbed it.
+		static readonly Action grabbed = () => Root.History.AddViewportGrab("scene.max");
+		static readonly ButtonChecked buttonChecked = b => Control.FromHandle(b) is CheckBox c && c.Checked ? 1 : 0;
 
 		static readonly Dictionary<string, Func<string>> getters = new Dictionary<string, Func<string>>
 		{
@@ -69,7 +80,8 @@ namespace HostExample
 			{ "renderend", a => { root.PostRender(); return "ok"; } },
 			{ "bake", a => { Root.History.AddLiveBake("scene.max", a.Length > 1 ? Root.History.Renderers[I(a[1])] : null, null); return "ok"; } },
 			{ "bakeclose", a => { Root.History.CloseImage(); return "ok"; } },
-			{ "grab", a => { GrabViewport(); Root.History.AddViewportGrab("scene.max"); return Root.History.Count; } },
+			{ "grab", a => { GrabViewport(); return Root.History.Count; } },
+			{ "camera", a => { SetActiveCamera(a[1], I(a[2])); return "ok"; } },
 			{ "bitmap", a => Root.History.AddMaxscriptBitmap() },
 			{ "returnfromdock", a => { Root.FilmStripHostForm.ReturnFromDock(); return "ok"; } },
 			{ "seta", a => { Root.History.SetA(I(a[1])); return "ok"; } },
@@ -109,6 +121,8 @@ namespace HostExample
 			Print("Initialize", Root.Initialize(main.Handle, false));
 			Root.SystemInfo.SetMaxInfo("16 GB", "2024", "26000");
 			SetResolveCallback(resolve);
+			SetGrabCallback(grabbed);
+			SetButtonCheckedCallback(buttonChecked);
 			root = new Root();
 			root.ImageViewerVisible(NewFrameBuffer());
 			Print("ImageViewerVisible", "attached");
@@ -127,7 +141,10 @@ namespace HostExample
 			Panel toolbar = new Panel { Bounds = new Rectangle(0, 0, 620, 32) };
 			for (int i = 0; i < 12; i++)
 			{
-				Button b = new Button { Bounds = new Rectangle(4 + 26 * i, 4, 24, 24), Text = i.ToString() };
+				// The overlay and UI buttons are check buttons: a click flips their state.
+				ButtonBase b = i < 10 ? new Button() : (ButtonBase)new CheckBox { Appearance = Appearance.Button };
+				b.Bounds = new Rectangle(4 + 26 * i, 4, 24, 24);
+				b.Text = i.ToString();
 				string name = i == 10 ? "show overlays" : i == 11 ? "show UI" : "button " + i;
 				b.Click += (s, e) => Print("host", name + " pressed");
 				toolbar.Controls.Add(b);

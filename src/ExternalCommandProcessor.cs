@@ -685,9 +685,11 @@ namespace VFBPlus2
                     UpdateCC();
                     UpdateAperturePreview();
                     return CCInfo.ApertureSides;
-                // Stores the name without checking it, and always reports 1.
+                // A path to an existing file is an external source, loaded on demand; any other
+                // name is an element, and one the image lacks falls back to none. Always reports 1.
                 case CommandID.SetZSourceName:
                     CCInfo.ZSourceName = strVal;
+                    CCInfo.ZSourceType = File.Exists(strVal) ? DoFZSourceType.External : DoFZSourceType.Element;
                     UpdateCC();
                     return 1;
                 case CommandID.GetInvertZSource:

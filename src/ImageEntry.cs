@@ -299,14 +299,19 @@ namespace VFBPlus2
             return currentFrame;
         }
 
+        [DllImport(Root.VFBPLUSDLX)]
+        static extern void GetActiveViewName(bool rendering, StringBuilder name, ref int nodeHandle);
+
         /// <summary>
-        /// No native call names the view, so views get a generic name and no node handle
-        /// (which keeps CamLink on the global correction).
+        /// The host names the view rendered or shown and gives its camera's node handle; 0 (no
+        /// camera) keeps CamLink on the global correction.
         /// </summary>
         internal static string GetActiveViewportName(bool rendering, out int nodeHandle)
         {
+            StringBuilder name = new StringBuilder(512);
             nodeHandle = 0;
-            return rendering ? "Render" : "Viewport";
+            GetActiveViewName(rendering, name, ref nodeHandle);
+            return name.ToString();
         }
 
         /// <summary>
@@ -453,17 +458,20 @@ namespace VFBPlus2
                 }
                 if (useIcc && cc.IccEnabled)
                     icc = cc.IccTransformId;
-                if (cc.ChromaticRed) flags |= ImageFlags.PRC_CARED;
-                if (cc.ChromaticGreen) flags |= ImageFlags.PRC_CAGREEN;
-                if (cc.ChromaticBlue) flags |= ImageFlags.PRC_CABLUE;
+                if (cc.VignetteEnabled)
+                {
+                    if (cc.ChromaticRed) flags |= ImageFlags.PRC_CARED;
+                    if (cc.ChromaticGreen) flags |= ImageFlags.PRC_CAGREEN;
+                    if (cc.ChromaticBlue) flags |= ImageFlags.PRC_CABLUE;
+                }
             }
-            float[] values = { applyCC ? cc.Contrast : 1f, gamma, cc.LUTWeight, cc.IccWeight,
+            float[] values = { applyCC && cc.MatrixEnabled ? cc.Contrast : 1f, gamma, cc.LUTWeight, cc.IccWeight,
                 dof ? cc.DefocusAmount : 0f, fx ? cc.NoiseThresh : 0f, fx ? cc.GlareWeight : 0f,
                 cc.ZFocalPoint, cc.BoostHighlights, cc.DofCompress, cc.DofHighQuality ? 1f : 0f,
                 fx ? cc.BlurSharpen : 0f, cc.BloomSize, fx ? cc.BloomWeight : 0f, cc.BloomThresh, cc.BloomSaturation,
                 fx ? cc.FireflyThresh : 0f, cc.GlareSize, cc.GlareThresh, cc.GlareAdditive,
                 applyCC && cc.VignetteEnabled ? cc.VignetteIntensity : 0f, cc.VignetteOffsetX, cc.VignetteOffsetY,
-                cc.VignetteFalloff, applyCC ? cc.ChromaticAberration : 0f,
+                cc.VignetteFalloff, applyCC && cc.VignetteEnabled ? cc.ChromaticAberration : 0f,
                 applyCC && cc.TonemappingEnabled ? 1f : 0f, cc.TonemappingHighlights, cc.TonemappingShadows };
             Bitmap bmp = new Bitmap(Math.Max(width, 1), Math.Max(height, 1), PixelFormat.Format32bppArgb);
             BitmapData d = bmp.LockBits(new Rectangle(Point.Empty, bmp.Size), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);

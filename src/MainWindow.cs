@@ -195,7 +195,7 @@ namespace VFBPlus2
                 Root.History.IndexA + 1,
                 Root.History.Count,               
                 (Root.VFB.ImageA == null) ? string.Empty : Root.VFB.ImageA.TitleString,
-                Root.VFB.Zoom * 100d);            
+                Root.VFB.Zoom * 100f);            
             }
             if (titlePtr != IntPtr.Zero)
             {

@@ -90,8 +90,16 @@ namespace VFBPlus2
 		/// </summary>
 		internal void GoToWebsite()
 		{
-			if (!string.IsNullOrEmpty(Root.Settings.updateAddress))
+			if (string.IsNullOrEmpty(Root.Settings.updateAddress))
+				return;
+			try
+			{
 				Process.Start(new Uri(new Uri(Root.Settings.updateAddress), "/").ToString());
+			}
+			catch (Exception ex)
+			{
+				MessageBoxExt.ShowError("Failed to launch website. Exception: " + ex);
+			}
 		}
 	}
 }

@@ -1242,6 +1242,7 @@ namespace VFBPlus2
             {
                 ddlElements.Enabled = true;
                 ddlElements.Titles = Root.VFB.ImageA.ElementNames;
+                ddlElements.SelectedIndex = Root.VFB.ActiveElement;
             }
             else
             {

@@ -316,6 +316,8 @@ namespace VFBPlus2
 				regionHelper.RenderEnded();
 				Invalidate();
 			}
+			// The buttons that are off while rendering follow the state.
+			Root.Toolbar.Update();
 		}
 
 		/// <summary>
@@ -705,7 +707,7 @@ namespace VFBPlus2
 					return;
 				}
 			}
-			if (!middle && showRegionRect && (dragEdges = RegionEdges(p, RegionOnScreen(r))) != 0)
+			if (!middle && showUIOverlays && showRegionRect && (dragEdges = RegionEdges(p, RegionOnScreen(r))) != 0)
 			{
 				dragRegion = regionRectF;
 				editingRegionInVFB = true;
@@ -842,7 +844,10 @@ namespace VFBPlus2
 		public void Dispose()
 		{
 			if (Root.History != null)
+			{
 				Root.History.ImageRemoved -= History_ImageRemoved;
+				Root.History.ImageAdded -= History_ImageAdded;
+			}
 			Root.IsRenderingChanged -= Root_IsRenderingChanged;
 			renderTimer.Dispose();
 			if (regionHelper != null)

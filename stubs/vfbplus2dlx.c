@@ -132,14 +132,53 @@ void SetClampedColor(uint8_t r, uint8_t g, uint8_t b)
 
 void SetRTTCapture(int state) { rttCapture = state; }
 
+/* the host's texture-bake macro, $VFBPLUS_HOME/macros/Macro_BakeTextures.mcr: patched once, a
+ * file already there kept as .bak; 0 patched, 1 already patched, 6 not writable */
 int PatchRTTScript(char *backup, int len)
 {
-	if (len > 0)
-		*backup = 0;
-	return 1; /* already patched */
+	char dir[1024], file[1100], bak[1110], line[64] = "";
+	homedir(dir, "macros");
+	snprintf(file, sizeof file, "%s/Macro_BakeTextures.mcr", dir);
+	copystr(backup, "", len);
+	FILE *f = fopen(file, "r");
+	if (f) {
+		fgets(line, sizeof line, f);
+		fclose(f);
+		if (strstr(line, "patched"))
+			return 1;
+		snprintf(bak, sizeof bak, "%s.bak", file);
+		if (rename(file, bak))
+			return 6;
+		copystr(backup, bak, len);
+	}
+	if (!(f = fopen(file, "w")))
+		return 6;
+	fputs("-- patched: render to texture output goes to the frame buffer\n", f);
+	fclose(f);
+	return 0;
 }
 
-int GetButtonChecked(intptr_t hwnd) { return 0; }
+/* the host button's own checked state, which the host answers through the callback it
+ * registers (stand-in only) */
+static int (*checkedCallback)(intptr_t);
+void SetButtonCheckedCallback(int (*cb)(intptr_t)) { checkedCallback = cb; }
+int GetButtonChecked(intptr_t hwnd) { return checkedCallback ? checkedCallback(hwnd) : 0; }
+
+/* the active camera, set by the host (stand-in only); no camera: the view's name, node 0 */
+static char cameraName[256];
+static int cameraHandle;
+
+void SetActiveCamera(const char *name, int handle)
+{
+	copystr(cameraName, name, sizeof cameraName);
+	cameraHandle = handle;
+}
+
+void GetActiveViewName(int rendering, char *name, int *node)
+{
+	copystr(name, *cameraName ? cameraName : "Perspective", 512);
+	*node = cameraHandle;
+}
 
 static float quickFactor = 1.0f;
 
@@ -170,10 +209,17 @@ int GetImageSaveFilename(char *sb, float *gamma)
 	return 1;
 }
 
+/* the host grabs, then its script adds the grab to the history through the callback the host
+ * registers (stand-in only) */
+static void (*grabCallback)(void);
+void SetGrabCallback(void (*cb)(void)) { grabCallback = cb; }
+
 int GrabViewport(void)
 {
 	printf("grab\n");
 	fflush(stdout);
+	if (grabCallback)
+		grabCallback();
 	return 1;
 }
 

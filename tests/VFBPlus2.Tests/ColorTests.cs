@@ -135,6 +135,58 @@ namespace VFBPlus2.Tests
 			Assert.Equal(0.8f, back.RGB_LUT[5000], 3);
 		}
 
+		[System.Runtime.InteropServices.DllImport("VFBPlus2.dlx")]
+		static extern void SetActiveCamera(string name, int nodeHandle);
+
+		[Fact]
+		public void CamLinkGivesEachCameraItsOwnCorrection()
+		{
+			Root.Settings.camLink = true;
+			try
+			{
+				foreach (int camera in new[] { 101, 202 })
+				{
+					SetActiveCamera("Camera" + camera, camera);
+					Root.History.AddLiveEntry("scene.max", null, null);
+					root.PostRender();
+					Assert.Equal("Camera" + camera, Root.VFB.ImageA.View);
+					Assert.Same(ColorInfo.ViewColorInfos.GetColorInfoByNodeHandle(camera), Root.VFB.ImageA.CCInfo);
+				}
+			}
+			finally
+			{
+				SetActiveCamera("", 0);
+				Root.Settings.camLink = false;
+				Root.History.DeleteAllEntries(true);
+			}
+			Assert.Equal(2, ColorInfo.ViewColorInfos.Values.Length);
+		}
+
+		[Fact]
+		public void DepthSourceSetByCommandIsUsedAtOnce()
+		{
+			Root.History.AddLiveEntry("scene.max", null, null);
+			root.PostRender();
+			Size size = Root.VFB.ImageA.Size;
+			CC.DofEnabled = true;
+			CC.DefocusAmount = 1f;
+			try
+			{
+				root.Command(0x5110, 0, "ZDepth");
+				Assert.NotEqual(0f, DofManager.GetDepthAtPoint(new Point(size.Width - 1, size.Height - 1)));
+				string depth = FilePath("depth.png");
+				using (Bitmap b = new Bitmap(4, 4))
+					b.Save(depth, ImageFormat.Png);
+				Assert.Equal(1, root.Command(0x5110, 0, depth));
+				Assert.Equal(DoFZSourceType.External, CC.ZSourceType);
+				Assert.Equal(depth, CC.ZSourceName);
+			}
+			finally
+			{
+				Root.History.DeleteAllEntries(true);
+			}
+		}
+
 		[Fact]
 		public void WhiteBalanceColourCommandsSetAndGet()
 		{

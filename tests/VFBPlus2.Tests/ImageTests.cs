@@ -14,6 +14,11 @@ namespace VFBPlus2.Tests
 		readonly string dir = Path.Combine(Path.GetTempPath(), "vfbimg_" + Guid.NewGuid().ToString("N"));
 		readonly Root root = new Root();
 
+		[System.Runtime.InteropServices.DllImport("VFBPlus2.dlx")]
+		static extern void SetGrabCallback(Action cb);
+		// As the host's script does once the host has grabbed the viewport.
+		static readonly Action grabbed = () => Root.History.AddViewportGrab("scene.max");
+
 		public ImageTests()
 		{
 			Directory.CreateDirectory(dir);
@@ -71,6 +76,32 @@ namespace VFBPlus2.Tests
 			double gain = Math.Pow(2, 1 / cc.Gamma);
 			Near((int)Math.Round(100 * gain), Shown.GetPixel(0, 0).G);
 			Near((int)Math.Round(50 * gain), Shown.GetPixel(0, 0).B);
+		}
+
+		[Fact]
+		public void ContrastNeedsTheBasicPartOn()
+		{
+			Root.History.AddFromFile(Png());
+			ColorInfo cc = Root.VFB.ImageA.CCInfo;
+			cc.Contrast = 2f;
+			cc.MatrixEnabled = false;
+			Root.VFB.OnColorCorrectionChanged();
+			Assert.Equal(Color.FromArgb(255, 200, 100, 50), Shown.GetPixel(0, 0));
+		}
+
+		[Fact]
+		public void GrabFromTheToolbarCommandAddsTheHostsGrab()
+		{
+			SetGrabCallback(grabbed);
+			try
+			{
+				Assert.Equal(1, root.Command(0x2040));
+			}
+			finally
+			{
+				SetGrabCallback(null);
+			}
+			Assert.IsType<ViewportImageEntry>(Assert.Single(Root.History.Images));
 		}
 
 		[Fact]
@@ -190,6 +221,7 @@ namespace VFBPlus2.Tests
 			File.Delete(saved);
 			root.PostRender();
 			Assert.False(Root.IsRendering);
+			Assert.True(Root.Toolbar.btnRender.Enabled);
 			Assert.NotNull(entry.RenderEndTime);
 			Assert.Equal(3, entry.SaveAllElements(Path.Combine(dir, "all.png"), 0f, false, null).Count);
 			Assert.True(File.Exists(Path.Combine(dir, "all_ZDepth.png")));

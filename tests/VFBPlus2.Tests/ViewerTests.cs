@@ -54,10 +54,21 @@ namespace VFBPlus2.Tests
 		[Fact]
 		public void ZoomShowsInTitle()
 		{
-			vfb.Zoom = 1.5f;
+			vfb.Zoom = 0.1f;
 			StringBuilder title = new StringBuilder(256);
 			OverridenWindow.GetWindowText(Root.MainWindow.Handle, title, title.Capacity);
-			Assert.EndsWith(", 150%", title.ToString());
+			Assert.EndsWith(", 10%", title.ToString());
+		}
+
+		[Fact]
+		public void ElementsDropdownNamesTheShownElementOfANewImage()
+		{
+			Root.History.AddLiveEntry("scene.max", null, null);
+			new Root().PostRender();
+			Root.Toolbar.ddlElements.InvokeFlyoff(2);
+			Assert.Equal(2, vfb.ActiveElement);
+			Root.History.AddMaxscriptBitmap();
+			Assert.Equal(0, Root.Toolbar.ddlElements.SelectedIndex);
 		}
 
 		[Fact]
@@ -98,9 +109,16 @@ namespace VFBPlus2.Tests
 			for (int i = 0; i < 10 && !vfb.EditingRegion; i++)
 				Pump();
 			Assert.True(vfb.ShowRegionRect);
+			// Without the overlays the region is not drawn, so a drag pans instead.
+			RegionHelper.RECTF r = new RegionHelper.RECTF();
+			vfb.ShowUIOverlays = false;
 			Send(0x201, Centre);
 			Send(0x202, new Point(Centre.X + 64, Centre.Y + 48));
-			RegionHelper.RECTF r = new RegionHelper.RECTF();
+			VfbPlusGetRegion(ref r);
+			Assert.Equal(0.25f, r.l);
+			vfb.ShowUIOverlays = true;
+			Send(0x201, Centre);
+			Send(0x202, new Point(Centre.X + 64, Centre.Y + 48));
 			VfbPlusGetRegion(ref r);
 			InvokeEditRegion();
 			Size size = vfb.bitmapA.Size;
