@@ -434,7 +434,7 @@ namespace VFBPlus2
             float[] matrix = null;
             int lut = 0, icc = 0;
             bool filters = applyCC && !(Root.Settings.disableFiltersDuringRender && Root.IsRendering);
-            bool dof = filters && cc.DofEnabled, fx = filters && cc.FiltersEnabled;
+            bool dof = filters && cc.DofEnabled, fx = filters && cc.FiltersEnabled, lens = applyCC && cc.VignetteEnabled;
             if (srgb && cc.SRGB)
                 flags |= ImageFlags.PRC_SRGB;
             if (applyCC)
@@ -458,20 +458,17 @@ namespace VFBPlus2
                 }
                 if (useIcc && cc.IccEnabled)
                     icc = cc.IccTransformId;
-                if (cc.VignetteEnabled)
-                {
-                    if (cc.ChromaticRed) flags |= ImageFlags.PRC_CARED;
-                    if (cc.ChromaticGreen) flags |= ImageFlags.PRC_CAGREEN;
-                    if (cc.ChromaticBlue) flags |= ImageFlags.PRC_CABLUE;
-                }
+                if (lens && cc.ChromaticRed) flags |= ImageFlags.PRC_CARED;
+                if (lens && cc.ChromaticGreen) flags |= ImageFlags.PRC_CAGREEN;
+                if (lens && cc.ChromaticBlue) flags |= ImageFlags.PRC_CABLUE;
             }
             float[] values = { applyCC && cc.MatrixEnabled ? cc.Contrast : 1f, gamma, cc.LUTWeight, cc.IccWeight,
                 dof ? cc.DefocusAmount : 0f, fx ? cc.NoiseThresh : 0f, fx ? cc.GlareWeight : 0f,
                 cc.ZFocalPoint, cc.BoostHighlights, cc.DofCompress, cc.DofHighQuality ? 1f : 0f,
                 fx ? cc.BlurSharpen : 0f, cc.BloomSize, fx ? cc.BloomWeight : 0f, cc.BloomThresh, cc.BloomSaturation,
                 fx ? cc.FireflyThresh : 0f, cc.GlareSize, cc.GlareThresh, cc.GlareAdditive,
-                applyCC && cc.VignetteEnabled ? cc.VignetteIntensity : 0f, cc.VignetteOffsetX, cc.VignetteOffsetY,
-                cc.VignetteFalloff, applyCC && cc.VignetteEnabled ? cc.ChromaticAberration : 0f,
+                lens ? cc.VignetteIntensity : 0f, cc.VignetteOffsetX, cc.VignetteOffsetY,
+                cc.VignetteFalloff, lens ? cc.ChromaticAberration : 0f,
                 applyCC && cc.TonemappingEnabled ? 1f : 0f, cc.TonemappingHighlights, cc.TonemappingShadows };
             Bitmap bmp = new Bitmap(Math.Max(width, 1), Math.Max(height, 1), PixelFormat.Format32bppArgb);
             BitmapData d = bmp.LockBits(new Rectangle(Point.Empty, bmp.Size), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
