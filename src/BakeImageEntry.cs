@@ -178,9 +178,10 @@ namespace VFBPlus2
             }
 
             bool success = true;
+            int found = elements.Count;
 
-            // success stays true only if every element yields a nonzero slot; otherwise this loop
-            // runs again in full on the next tick.
+            // success stays true only if every element yields a nonzero slot; otherwise the
+            // elements of this pass are dropped and the loop runs again in full on the next tick.
             for (int i = 0; i < numBakeElements; ++i)
             {
                 int id = GetUniqueID();
@@ -202,6 +203,8 @@ namespace VFBPlus2
                 }
             }
 
+            if (!success)
+                elements.RemoveRange(found, elements.Count - found);
             this.gotBakeElements = success;
             return success;
         }

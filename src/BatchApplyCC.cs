@@ -93,7 +93,7 @@ namespace VFBPlus2
 		{
 			var folder = Path.GetDirectoryName(filename);
 			var ext = Path.GetExtension(filename);
-			if (ext == ".ifl")
+			if (string.Equals(ext, ".ifl", StringComparison.OrdinalIgnoreCase))
 				return ParseIfl(filename);
 
 			var name = Path.GetFileNameWithoutExtension(filename);

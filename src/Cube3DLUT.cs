@@ -254,7 +254,7 @@ namespace VFBPlus2 {
 			bool blnSizeFound = false;
 			List<float> values = new List<float>();
 			int nSize = 0;
-			char[] RGBSplit = { ' ' };
+			char[] RGBSplit = { ' ', '\t' };
 			foreach(string strLine in strLines) {
 				// Lines shorter than three characters are skipped.
 				if(!strLine.StartsWith(bm.yc(-5541032)) && strLine.Length >= 3) {
@@ -278,9 +278,9 @@ namespace VFBPlus2 {
 						nSize = int.Parse(strLine.Substring(12).Trim());
 						blnSizeFound = true;
 					} else if(blnSizeFound) {
-						// The first three space-separated fields must be numbers and are stored in
-						// reverse order.
-						string[] RGBGroup = strLine.Split(RGBSplit);
+						// The first three fields, separated by any run of spaces or tabs, must be
+						// numbers and are stored in reverse order.
+						string[] RGBGroup = strLine.Split(RGBSplit, StringSplitOptions.RemoveEmptyEntries);
 						values.Add(float.Parse(RGBGroup[2], CultureInfo.InvariantCulture));
 						values.Add(float.Parse(RGBGroup[1], CultureInfo.InvariantCulture));
 						values.Add(float.Parse(RGBGroup[0], CultureInfo.InvariantCulture));

@@ -24,7 +24,7 @@ namespace VFBPlus2
         private static extern int LoadFromFileA(int id, [MarshalAs(UnmanagedType.LPStr)]string filename, ref int width, ref int height, ref int depth, ref float originalGamma, string name, IntPtr fullPath, bool fromFilename);
 
         [DllImport("VFBPlus2.dlx", CharSet = CharSet.Unicode, EntryPoint = "LoadFromFile")]
-        private static extern int LoadFromFileW(int id, [MarshalAs(UnmanagedType.LPStr)]string filename, ref int width, ref int height, ref int depth, ref float originalGamma, string name, IntPtr fullPath, bool fromFilename);
+        private static extern int LoadFromFileW(int id, [MarshalAs(UnmanagedType.LPWStr)]string filename, ref int width, ref int height, ref int depth, ref float originalGamma, string name, IntPtr fullPath, bool fromFilename);
 
         internal string FullPath;
 

@@ -150,9 +150,8 @@ namespace VFBPlus2
                 Logger.Log("Failed to save " + inFile);
             }
 
-            DeleteEntry(images.IndexOf(entry));
-            if (ImageRemoved != null)
-                ImageRemoved(this, EventArgs.Empty);
+            // AddImage made the entry current, so removing it puts A back on the last entry.
+            DeleteCurrentEntry();
         }
 
         internal void AddFromFile()

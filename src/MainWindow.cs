@@ -461,7 +461,9 @@ namespace VFBPlus2
 
                     
                     case OverridenWindow.WM_SYSCOMMAND:
-                        switch ((OverridenWindow.SysCommand)m.WParam.ToInt32())
+                        // The four low bits are the system's own (a title-bar double click sets
+                        // them), so they are masked off.
+                        switch ((OverridenWindow.SysCommand)(m.WParam.ToInt32() & 0xFFF0))
                         {
                             case OverridenWindow.SysCommand.SC_MAXIMIZE:
                                 base.WndProc(ref m);

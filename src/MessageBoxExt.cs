@@ -320,8 +320,9 @@ namespace VFBPlus2
 
         protected override void Dispose(bool disposing)
         {
-            // The bitmap from FromHicon belongs to this form.
-            if (disposing && pbIcon.Visible)
+            // The bitmap from FromHicon belongs to this form; it is hidden by now, so the image
+            // itself is checked.
+            if (disposing)
             {
                 if (pbIcon.Image != null)
                     pbIcon.Image.Dispose();

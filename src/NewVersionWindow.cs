@@ -103,7 +103,7 @@ namespace VFBPlus2
             this.labNewVer.Name = "labNewVer";
             this.labNewVer.Size = new System.Drawing.Size(228, 17);
             this.labNewVer.TabIndex = 5;
-            this.labNewVer.Text = "A new version of VFB+ is available.";
+            this.labNewVer.Text = "New Version:";
             // 
             // labNewVerNumber
             // 

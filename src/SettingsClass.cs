@@ -540,7 +540,7 @@ namespace VFBPlus2
         {
             if (version != 2.81f)
             {
-                if (version < 2.3)
+                if (version < 2.3f)
                 {
                     // 2.3 changed default values
                     saveCCinScene = true;

@@ -91,7 +91,7 @@ namespace VFBPlus2
                 {
                     case 0: OSPlatform = "95"; break;
                     case 10:
-                            if (Environment.OSVersion.Version.Revision.ToString() == "2222A")
+                            if (Environment.OSVersion.Version.Build == 2222)
                                 OSPlatform = "98SE";
                             else
                                 OSPlatform = "98";
@@ -114,8 +114,12 @@ namespace VFBPlus2
                     case 6:
                         if(Environment.OSVersion.Version.Minor == 0)
                             OSPlatform = "Vista"; 
-                        else  
+                        else if(Environment.OSVersion.Version.Minor == 1)
                             OSPlatform = "7";
+                        else if(Environment.OSVersion.Version.Minor == 2)
+                            OSPlatform = "8";
+                        else
+                            OSPlatform = "8.1";
                         break;
                 }
             }

@@ -196,7 +196,8 @@ namespace VFBPlus2.ColorCorrection
 		#region Save CC Info
 		internal bool SaveCCFile( string filename )
 		{
-			// Null or empty asks the user. Returns false on cancel or a missing folder.
+			// Null or empty asks the user. Returns false on cancel, a missing folder or a file that
+			// cannot be written.
 			if( String.IsNullOrEmpty( filename ) )
 			{
 				filename = Helpers.GetSaveFilename( FileCategory.ColorInfo );
@@ -205,7 +206,14 @@ namespace VFBPlus2.ColorCorrection
 			if( String.IsNullOrEmpty( filename ) || !Directory.Exists( Path.GetDirectoryName( filename ) ) )
 				return false;
 
-			this.CCInfo.SaveToFile( filename );
+			try
+			{
+				this.CCInfo.SaveToFile( filename );
+			}
+			catch
+			{
+				return false;
+			}
 			return true;
 		}
 
@@ -237,6 +245,8 @@ namespace VFBPlus2.ColorCorrection
 				MessageBoxExt.ShowError( Resources.CCInfoInvalid );
 				return false;
 			}
+			// Loaded into the existing instance, as a paste is, and announced the same way.
+			OnColorInfoChanged( this.CCInfo );
 			return true;
 		}
 

@@ -180,7 +180,15 @@ namespace VFBPlus2.ColorCorrection
             }
 
             byte[] info = CCInfo.CurvesInfo.Serialize();
-            System.IO.File.WriteAllBytes(filename, info);
+            // A read-only or locked file is an error too.
+            try
+            {
+                System.IO.File.WriteAllBytes(filename, info);
+            }
+            catch
+            {
+                return false;
+            }
             return true;
 		}
 

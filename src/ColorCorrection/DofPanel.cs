@@ -277,6 +277,9 @@ namespace VFBPlus2.ColorCorrection
 				}
 				else //No file was picked -> fall back to no depth source.
 				{
+					cmbZSource.SelectedIndexChanged -= cmbZSource_SelectedIndexChanged;
+					cmbZSource.SelectedIndex = 0;
+					cmbZSource.SelectedIndexChanged += cmbZSource_SelectedIndexChanged;
 					CCInfo.ZSourceName = string.Empty;
 					CCInfo.ZSourceType = DoFZSourceType.None;
 					chkPickFocalPoint.Checked = false;
@@ -573,7 +576,7 @@ namespace VFBPlus2.ColorCorrection
 
 			// The group states follow the stored enabled flag, because chkEnabled's handler is
 			// suppressed while events are ignored.
-			chkEnabled.Checked = grpAperture.Enabled = grpBuffer.Enabled = grpDefocus.Enabled = CCInfo.DofEnabled;
+			chkEnabled.Checked = chkHQ.Enabled = grpAperture.Enabled = grpBuffer.Enabled = grpDefocus.Enabled = CCInfo.DofEnabled;
 			UpdateWarningVisible();
 
 			ignoreEvents = false;
@@ -587,6 +590,18 @@ namespace VFBPlus2.ColorCorrection
 			// The HQ button is set visible again after the base collapse handling.
 			chkHQ.Visible = true;
 			UpdateWarningVisible();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			// The static and root events would keep a disposed panel alive and calling.
+			if (disposing)
+			{
+				Root.IsRenderingChanged -= Root_IsRenderingChanged;
+				ImageEntry.ProcessingProgress -= ImageEntry_ProcessingProgress;
+				DofManager.AdditionalSourcesChanged -= DofManager_AdditionalSourcesChanged;
+			}
+			base.Dispose(disposing);
 		}
 	}
 }

@@ -200,7 +200,7 @@ namespace VFBPlus2.ColorCorrection
 
 			Controls.Add(pbWarning);
 
-			// Static and root events; these subscriptions are never removed in Dispose.
+			// Static and root events; Dispose removes these subscriptions.
 			Root.IsRenderingChanged += new EventHandler(Root_IsRenderingChanged);
 
 			ImageEntry.ProcessingProgress += new EventHandler<ImageProcessingEventArgs>(ImageEntry_ProcessingProgress);
@@ -307,7 +307,10 @@ namespace VFBPlus2.ColorCorrection
 					}
 					else
                     {
-						// A cancel event, revert back to default
+						// A cancel event, revert back to default, in the combo too
+						cmbGlareSource.SelectedIndexChanged -= CmbGlareSource_SelectedIndexChanged;
+						cmbGlareSource.SelectedIndex = 0;
+						cmbGlareSource.SelectedIndexChanged += CmbGlareSource_SelectedIndexChanged;
 						CCInfo.GlareSourceName = GlareManager.GetPresetByIndex(0).Name;
 						CCInfo.GlareSourceType = 1;
                     }
@@ -619,6 +622,9 @@ namespace VFBPlus2.ColorCorrection
 		{
 			if (disposing)
 			{
+				Root.IsRenderingChanged -= Root_IsRenderingChanged;
+				ImageEntry.ProcessingProgress -= ImageEntry_ProcessingProgress;
+				GlareManager.AdditionalSourcesChanged -= GlareManager_AdditionalSourcesChanged;
 				toolTip.Dispose();
 				toolTip = null;
 			}

@@ -29,18 +29,21 @@ namespace VFBPlus2.Controls
 
 		public ColorInfoDialog()
 		{
-			// These fonts are static but replaced by every new instance, so all dialogs share
-			// whichever fonts were created last.
-			monoFont = new Font(FontFamily.GenericMonospace, 11f, GraphicsUnit.Pixel);
-			textFont = new Font(Font.FontFamily, 11f, GraphicsUnit.Pixel);
+			// These fonts are static and made by the first instance; all dialogs share them.
+			if (monoFont == null)
+			{
+				monoFont = new Font(FontFamily.GenericMonospace, 11f, GraphicsUnit.Pixel);
+				textFont = new Font(Font.FontFamily, 11f, GraphicsUnit.Pixel);
+			}
 			AutoScaleMode = AutoScaleMode.None;
 			this.enabledInRender = true;
 			Size = new Size(165, 130);
 			this.FormBorderStyle = FormBorderStyle.None;
 			this.Enabled = false;
 			// Draws a 10 px checkerboard under both swatches so a translucent colour shows its
-			// alpha. The path is static, so each new instance adds the same twelve squares again.
-			smallRects.AddRectangles(new Rectangle[] {new Rectangle(15,5,10,10),
+			// alpha. The path is static, so only the first instance adds the twelve squares.
+			if (smallRects.PointCount == 0)
+				smallRects.AddRectangles(new Rectangle[] {new Rectangle(15,5,10,10),
 													 new Rectangle(35,5,10,10),
 													 new Rectangle(5,15,10,10),
 													 new Rectangle(25,15,10,10),

@@ -34,11 +34,12 @@ namespace VFBPlus2.Controls
 			{
 				enabledInRender = value;
 				// Registration happens in OnHandleCreated, so a re-register is only needed once a
-				// handle exists.
+				// handle exists, and only while enabled.
 				if( IsHandleCreated )
 				{
 					Root.UnRegisterControl( this );
-					Root.RegisterControl( this );
+					if( enabledInRender )
+						Root.RegisterControl( this );
 				}
 			}}
 		
@@ -100,8 +101,9 @@ namespace VFBPlus2.Controls
 		{
 			public int Compare( Control a, Control b )
 			{
-				Point lapos = a.PointToScreen( a.Location );
-				Point lbpos = b.PointToScreen( b.Location );
+				// Location is in the parent's space; the control's own client origin is on screen.
+				Point lapos = a.PointToScreen( Point.Empty );
+				Point lbpos = b.PointToScreen( Point.Empty );
 				int ly = lapos.Y.CompareTo(lbpos.Y);
 				if (ly == 0) { return lapos.X.CompareTo(lbpos.X); }
 				return ly;
@@ -233,7 +235,8 @@ namespace VFBPlus2.Controls
 						return;
 					}
 				}
-				if( i == allCtrls.Count - 1 ) i = 0;
+				// -1, so the next pass starts at the first control; with h -1 the search ends here.
+				if( i == allCtrls.Count - 1 ) i = -1;
 				if (i == h) break;
 			}
 		}
@@ -278,6 +281,8 @@ namespace VFBPlus2.Controls
 
 		protected override void OnMove( EventArgs e )
 		{
+			// Raised first, so Move reaches its subscribers whether or not the window snaps.
+			base.OnMove( e );
 			if( Root.MainWindow == null ) return;
 			if( allowedDock != DockType.None && parentDragging == false )
 			{
@@ -313,7 +318,6 @@ namespace VFBPlus2.Controls
 					Root.MainWindow.RightDock = this;
 					return;
 				}
-				base.OnMove( e );
 				DockType = DockType.None;
 			}
 			

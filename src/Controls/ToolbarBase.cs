@@ -512,8 +512,8 @@ namespace VFBPlus2.Controls
         }
 
         /// <summary>
-        /// Runs only once; the timers and tooltip are released only when disposing is true, and the
-        /// handle is cleared either way.
+        /// Runs only once; the timers, pen and tooltip are released only when disposing is true, and
+        /// the handle is cleared either way.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -525,6 +525,11 @@ namespace VFBPlus2.Controls
                 {
                     mouseUpTimer.Dispose();
                     mouseUpTimer = null;
+
+                    clickTimer.Dispose();
+                    clickTimer = null;
+
+                    flyoffArrowPen.Dispose();
 
                     toolTip.Dispose();
                     toolTip = null;

@@ -171,8 +171,7 @@ namespace VFBPlus2.FilmStrip {
 		}
 
 		internal void UpdateImages() {
-			// Hidden strips skip the rebuild, so the images list can be stale until the handle is
-			// created again or a later update runs.
+			// Hidden strips skip the rebuild; OnVisibleChanged runs it when the strip shows again.
 			if (!Visible) {
 				return;
 			}
@@ -226,7 +225,7 @@ namespace VFBPlus2.FilmStrip {
 			e.Graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
 
 			if (images == null || images.Count == 0) {
-				e.Graphics.DrawString(Resources.FilmStripNoImages, Font, Root.ForeBrush, Bounds, stringF);
+				e.Graphics.DrawString(Resources.FilmStripNoImages, Font, Root.ForeBrush, ClientRectangle, stringF);
 				return;
 			}
 
@@ -441,6 +440,22 @@ namespace VFBPlus2.FilmStrip {
 		protected override void OnHandleCreated(EventArgs e) {
 			base.OnHandleCreated(e);
 			UpdateWidths();
+		}
+
+		protected override void OnVisibleChanged(EventArgs e) {
+			base.OnVisibleChanged(e);
+			UpdateImages();
+		}
+
+		protected override void Dispose(bool disposing) {
+			// The history outlives the strip.
+			if (disposing) {
+				Root.History.ImageAdded -= History_ImageAdded;
+				Root.History.ImageRemoved -= History_ImageRemoved;
+				Root.History.IndexAChanged -= History_IndexAChanged;
+				Root.History.IndexBChanged -= History_IndexBChanged;
+			}
+			base.Dispose(disposing);
 		}
 
 		// Mono passes the arrow keys to OnKeyDown only when they are input keys.

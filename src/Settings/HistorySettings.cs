@@ -173,9 +173,10 @@ namespace VFBPlus2.Settings
                 return;
             }
 
-            // Without administrator rights nothing is patched, and the check box keeps its state.
+            // Without administrator rights nothing is patched, and the check box is cleared.
             if(!IsAdministrator())
             {
+                chkRTT.Checked = false;
                 MessageBoxExt.ShowError(Resources.SettingsEnableRTTAdministrator);
                 return;
             }

@@ -42,7 +42,7 @@ namespace VFBPlus2.Settings
             {
                 // This writes the trimmed text back into the box, and only when enumeration gets
                 // this far.
-                textBoxWndPos.Text = textBoxWndPos.Text.TrimEnd('(', ')').TrimEnd();
+                textBoxWndPos.Text = textBoxWndPos.Text.Trim('(', ')').Trim();
                 if ((string.IsNullOrEmpty(textBoxWndPos.Text)))
                 {
                     yield return "The window dimensions are not valid";

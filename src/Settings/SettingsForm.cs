@@ -14,7 +14,8 @@ namespace VFBPlus2.Settings
 	public class SettingsForm : FloatingWindow
 	{
 		SettingsPage[] pages;
-		int currentPage;
+		// -1 until a page is loaded, so the first selection of any page loads it.
+		int currentPage = -1;
 		int firstPage;
 
 		public SettingsForm() :base()
@@ -156,8 +157,8 @@ namespace VFBPlus2.Settings
 
 			if (firstPage > -1)
 			{
-				// Selecting the node fires AfterSelect, which skips page 0 because currentPage
-				// starts at 0. LoadPage is therefore called here as well.
+				// Selecting the node fires AfterSelect only when the selection changes, so LoadPage
+				// is called here as well.
 				tvPrefs.SelectedNode = GetNodeByTag(null, firstPage);
 				tvPrefs.SelectedNode.EnsureVisible();
 				LoadPage(firstPage);			
@@ -186,6 +187,9 @@ namespace VFBPlus2.Settings
 				{
 					components.Dispose();
 				}
+				// Pages not on show are detached, so the form does not dispose them.
+				foreach (SettingsPage page in pages)
+					page.Dispose();
 			}
 			base.Dispose(disposing);
 		}

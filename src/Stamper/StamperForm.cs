@@ -294,10 +294,13 @@ namespace VFBPlus2.Stamper
                 var oX = FL.Offset.X;
                 var oY = FL.Offset.Y;
 
-                // With several rows selected, a control is cleared when any selected layer differs
-                // from the first.
+                // With several rows selected, the controls show the first layer's values, and a
+                // control is cleared when any selected layer differs from the first.
                 if (SI.Count > 1)
                 {
+                    cmbLayerAlign.SelectedIndex = ContentAlignmentToInt(a);
+                    spnLayerOffsetX.IntValue = oX;
+                    spnLayerOffsetY.IntValue = oY;
                     for (int r = 1; r < SI.Count; r++)
                     {
                         var L = Layers[SI[r].Index];
@@ -570,7 +573,13 @@ namespace VFBPlus2.Stamper
             {
                 Root.VFB.StampingInfo.LoadFromFile(filename, merge);
             }
-            catch { return false; }
+            catch
+            {
+                // The layers may have changed before the failure, so the list is rebuilt.
+                PopulateLayersList();
+                MessageBoxExt.ShowError(Resources.StamperInfoInvalid);
+                return false;
+            }
 
             PopulateLayersList();
             Root.VFB.Invalidate();

@@ -43,8 +43,8 @@ namespace VFBPlus2.Stamper
                 if (!File.Exists(value)) return;
                 filename = value;
                 // The old bitmap is released before the next one loads, and any failure while
-                // disposing is swallowed so the load still runs.
-                if (image != null) { try { image.Dispose(); } catch {} };
+                // disposing is swallowed so the load still runs. A failed load leaves no bitmap.
+                if (image != null) { try { image.Dispose(); } catch {} image = null; };
                 image = Helpers.LoadBitmap(filename);
                 // Bounds depend on the bitmap's pixel size, so they are recomputed after every
                 // load.
@@ -389,8 +389,8 @@ namespace VFBPlus2.Stamper
                     if (image != null)
                     {
                         image.Dispose();
-                        attributes.Dispose();
                     }
+                    attributes.Dispose();
                 }
                 disposed = true;
             }

@@ -538,6 +538,7 @@ namespace VFBPlus2.Stamper
                 {
                     //cleanup
                     font.Dispose();
+                    gp.Dispose();
                 }
                 disposed = true;
             }

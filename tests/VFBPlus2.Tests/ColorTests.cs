@@ -110,6 +110,28 @@ namespace VFBPlus2.Tests
 		}
 
 		[Fact]
+		public void CorrectionFileLoadedByCommandRefreshesTheToolbarAndALockedTargetIsRefused()
+		{
+			new ColorInfo { MatrixEnabled = true, Exposure = 1f }.SaveToFile(FilePath("on.vcs"));
+			Assert.Equal(1, root.Command(0x3040, 0, FilePath("on.vcs")));
+			object btnCC = typeof(Toolbar).GetField("btnCC", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Root.Toolbar);
+			Assert.Same(Root.IconProvider.GetIcon(56), ((ToolbarButton)btnCC).EnabledImages[0]);
+			// A folder stands where the file would go, as a locked file does.
+			Directory.CreateDirectory(FilePath("locked.acv"));
+			Directory.CreateDirectory(FilePath("locked.vcs"));
+			Assert.Equal(0, root.Command(0x3050, 0, FilePath("locked.acv")));
+			Assert.Equal(0, root.Command(0x3050, 0, FilePath("locked.vcs")));
+		}
+
+		[Fact]
+		public void DisposedFiltersPanelNoLongerFollowsTheRenderState()
+		{
+			new FiltersPanel(Root.CCHostForm).Dispose();
+			Root.IsRendering = true;
+			Root.IsRendering = false;
+		}
+
+		[Fact]
 		public void CorrectionSavedWithCurvesKeepsItsCurveTablesWhenLoadedAndCloned()
 		{
 			ColorInfo ci = new ColorInfo();

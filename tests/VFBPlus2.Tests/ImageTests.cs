@@ -196,13 +196,16 @@ namespace VFBPlus2.Tests
 		{
 			int removed = 0;
 			EventHandler count = (s, e) => removed++;
+			Root.History.AddFromFile(Png());
 			Root.History.ImageRemoved += count;
 			string outFile = Path.Combine(dir, "batch.png");
 			Root.History.AddCCBatchImage(Png(), outFile, null);
 			Root.History.ImageRemoved -= count;
 			Assert.Equal(1, removed);
 			Assert.True(File.Exists(outFile));
-			Assert.Equal(0, Root.History.Count);
+			Assert.Equal(1, Root.History.Count);
+			Assert.Equal(0, Root.History.IndexA);
+			Assert.Same(Root.History.Images[0], Root.VFB.ImageA);
 		}
 
 		[Fact]

@@ -217,6 +217,15 @@ namespace VFBPlus2.Tests
 		[Fact]
 		public void SettingsDialogOpensEveryPageOkWritesCancelDoesNotAndResetSavesDefaults()
 		{
+			using (SettingsForm form = new SettingsForm(-1))
+			{
+				((Form)form).Show();
+				Application.DoEvents();
+				TreeView tree = Find<TreeView>(form, "tvPrefs");
+				tree.SelectedNode = null;
+				tree.SelectedNode = tree.Nodes.Find("ndGeneral", true)[0];
+				Assert.IsType<GeneralSettings>(Find<Panel>(form, "pnlPage").Controls[0]);
+			}
 			Dialog(2, (form, page) =>
 			{
 				TreeView tree = Find<TreeView>(form, "tvPrefs");

@@ -149,6 +149,11 @@ namespace VFBPlus2.Tests
 				Assert.Equal(Color.Red.ToArgb(), b.GetPixel(1, size.Height - 2).ToArgb());
 				Assert.Equal(0, b.GetPixel(size.Width - 2, 1).A);
 			}
+			// A file that is no image leaves the layer with nothing to draw.
+			File.WriteAllText(FilePath("bad.png"), "not an image");
+			Assert.ThrowsAny<Exception>(() => ((StamperImageLayer)Stamp.Layers[0]).Filename = FilePath("bad.png"));
+			using (Bitmap b = Stamp.ToBitmap(size.Width, size.Height))
+				Assert.Equal(0, b.GetPixel(1, size.Height - 2).A);
 		}
 
 		[Fact]
@@ -246,6 +251,22 @@ namespace VFBPlus2.Tests
 			Text(1).GlowOpacity = 40;
 			Select(0, 1);
 			Assert.Equal("", Find<Spinner>("spnGlowOpacity").Controls[0].Text);
+		}
+
+		[Fact]
+		public void LayersSharingAlignmentAndOffsetShowThem()
+		{
+			Load(typeof(StamperTextLayer), typeof(StamperTextLayer), typeof(StamperTextLayer));
+			Stamp.Layers[0].Alignment = ContentAlignment.TopLeft;
+			for (int i = 1; i < 3; i++)
+			{
+				Stamp.Layers[i].Alignment = ContentAlignment.BottomRight;
+				Stamp.Layers[i].Offset = new Point(4, 6);
+			}
+			Select(0);
+			Select(1, 2);
+			Assert.Equal(8, Find<ComboBox>("cmbLayerAlign").SelectedIndex);
+			Assert.Equal(4, Find<Spinner>("spnLayerOffsetX").IntValue);
 		}
 
 		[Fact]

@@ -162,8 +162,26 @@ namespace VFBPlus2.Tests
 			host.ReturnFromDock();
 			Assert.True(host.Visible);
 			Assert.Same(host, strip.Parent);
+			// An image added while the strip is hidden is there when it shows again.
+			host.Hide();
+			Root.History.AddMaxscriptBitmap();
+			host.Show();
+			click(0x204, 2 * second - 5);
+			Assert.Equal(2, Root.History.IndexB);
 			host.Hide();
 			info.SetMaxInfo(ram, release, version);
+		}
+
+		[Fact]
+		public void RestoreFromATitleBarDoubleClickShowsTheHiddenWindowsAgain()
+		{
+			Root.CCHostForm.Visible = true;
+			Root.MainWindow.HideChildren();
+			// SC_RESTORE with the low bits that Windows sets for a double click on the title bar.
+			Message m = Message.Create(Root.MainWindow.Handle, 0x112, new IntPtr(0xF122), IntPtr.Zero);
+			typeof(MainWindow).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Root.MainWindow, new object[] { m });
+			Assert.True(Root.CCHostForm.Visible);
+			Root.CCHostForm.Hide();
 		}
 	}
 }
