@@ -294,29 +294,20 @@ namespace VFBPlus2.Stamper
                 var oX = FL.Offset.X;
                 var oY = FL.Offset.Y;
 
-                // With several rows selected, the controls show the first layer's values, and a
+                // The controls show the first layer's values; with several rows selected, a
                 // control is cleared when any selected layer differs from the first.
-                if (SI.Count > 1)
+                cmbLayerAlign.SelectedIndex = ContentAlignmentToInt(a);
+                spnLayerOffsetX.IntValue = oX;
+                spnLayerOffsetY.IntValue = oY;
+                for (int r = 1; r < SI.Count; r++)
                 {
-                    cmbLayerAlign.SelectedIndex = ContentAlignmentToInt(a);
-                    spnLayerOffsetX.IntValue = oX;
-                    spnLayerOffsetY.IntValue = oY;
-                    for (int r = 1; r < SI.Count; r++)
-                    {
-                        var L = Layers[SI[r].Index];
-                        if (L.Alignment != a)
-                            cmbLayerAlign.SelectedIndex = -1;
-                        if (L.Offset.X != oX)
-                            spnLayerOffsetX.Clear();
-                        if (L.Offset.Y != oY)
-                            spnLayerOffsetY.Clear();
-                    }
-                }
-                else
-                {
-                    cmbLayerAlign.SelectedIndex = ContentAlignmentToInt(a);
-                    spnLayerOffsetX.IntValue = oX;
-                    spnLayerOffsetY.IntValue = oY;
+                    var L = Layers[SI[r].Index];
+                    if (L.Alignment != a)
+                        cmbLayerAlign.SelectedIndex = -1;
+                    if (L.Offset.X != oX)
+                        spnLayerOffsetX.Clear();
+                    if (L.Offset.Y != oY)
+                        spnLayerOffsetY.Clear();
                 }
             }
             else
