@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using VFBPlus2.ColorCorrection;
 
 namespace VFBPlus2.ColorCorrection
 {
@@ -20,7 +19,7 @@ namespace VFBPlus2.ColorCorrection
 		[DllImport("VFBPlus2.dlx")]
 		private static extern float GetDepthAtPoint(int x, int y);
 
-		internal static System.Drawing.Bitmap AperturePreview = new System.Drawing.Bitmap(64, 64, PixelFormat.Format24bppRgb);
+		internal static Bitmap AperturePreview = new Bitmap(64, 64, PixelFormat.Format24bppRgb);
 
 		internal static List<DofImageEntry> AdditionalZSources = new List<DofImageEntry>();
 
@@ -28,30 +27,30 @@ namespace VFBPlus2.ColorCorrection
 
 		internal static void Dispose()
 		{
-			foreach (DofImageEntry current in VFBPlus2.ColorCorrection.DofManager.AdditionalZSources)
+			foreach (DofImageEntry entry in AdditionalZSources)
 			{
-				current.Dispose();
+				entry.Dispose();
 			}
-			VFBPlus2.ColorCorrection.DofManager.AdditionalZSources.Clear();
-			if (VFBPlus2.ColorCorrection.DofManager.AdditionalSourcesChanged != null)
+			AdditionalZSources.Clear();
+			if (AdditionalSourcesChanged != null)
 			{
-				VFBPlus2.ColorCorrection.DofManager.AdditionalSourcesChanged(null, EventArgs.Empty);
+				AdditionalSourcesChanged(null, EventArgs.Empty);
 			}
 		}
 
 		private static void PruneAdditionalEntries()
 		{
 			// With 5 entries, the oldest is disposed and removed, leaving room for one more.
-			if (VFBPlus2.ColorCorrection.DofManager.AdditionalZSources.Count >= 5)
+			if (AdditionalZSources.Count >= 5)
 			{
-				VFBPlus2.ColorCorrection.DofManager.AdditionalZSources[0].Dispose();
-				VFBPlus2.ColorCorrection.DofManager.AdditionalZSources.RemoveAt(0);
+				AdditionalZSources[0].Dispose();
+				AdditionalZSources.RemoveAt(0);
 			}
 		}
 
 		internal static DofImageEntry LoadExternalSource()
 		{
-			return VFBPlus2.ColorCorrection.DofManager.LoadExternalSource(null);
+			return LoadExternalSource(null);
 		}
 
 		internal static DofImageEntry LoadExternalSource(string filename)
@@ -74,26 +73,26 @@ namespace VFBPlus2.ColorCorrection
 			}
 			// Iterates over a copy because the matching entry is removed from the list inside the
 			// loop.
-			DofImageEntry[] array = VFBPlus2.ColorCorrection.DofManager.AdditionalZSources.ToArray();
-			for (int i = 0; i < array.Length; i++)
+			DofImageEntry[] sources = AdditionalZSources.ToArray();
+			for (int i = 0; i < sources.Length; i++)
 			{
-				DofImageEntry dofImageEntry2 = array[i];
+				DofImageEntry existing = sources[i];
 				// Reloading a file already in the list replaces the old entry, so each path
 				// appears at most once, compared without regard to case.
-				if (string.Equals(dofImageEntry2.FullPath, dofImageEntry.FullPath, StringComparison.InvariantCultureIgnoreCase))
+				if (string.Equals(existing.FullPath, dofImageEntry.FullPath, StringComparison.InvariantCultureIgnoreCase))
 				{
-					dofImageEntry2.Dispose();
-					VFBPlus2.ColorCorrection.DofManager.AdditionalZSources.Remove(dofImageEntry2);
+					existing.Dispose();
+					AdditionalZSources.Remove(existing);
 					break;
 				}
 			}
 			// Pruning happens before the add, so the list holds at most five entries, and the
 			// oldest is at index 0.
-			VFBPlus2.ColorCorrection.DofManager.PruneAdditionalEntries();
-			VFBPlus2.ColorCorrection.DofManager.AdditionalZSources.Add(dofImageEntry);
-			if (VFBPlus2.ColorCorrection.DofManager.AdditionalSourcesChanged != null)
+			PruneAdditionalEntries();
+			AdditionalZSources.Add(dofImageEntry);
+			if (AdditionalSourcesChanged != null)
 			{
-				VFBPlus2.ColorCorrection.DofManager.AdditionalSourcesChanged(null, EventArgs.Empty);
+				AdditionalSourcesChanged(null, EventArgs.Empty);
 			}
 			return dofImageEntry;
 		}
@@ -104,22 +103,22 @@ namespace VFBPlus2.ColorCorrection
 			{
 				// Type 3 means no depth source; ids of 0 clear the native depth source instead of
 				// looking anything up.
-				if (ccInfo.ZSourceType == 3)
+				if (ccInfo.ZSourceType == DoFZSourceType.None)
 				{
-					VFBPlus2.ColorCorrection.DofManager.SetDoFZSource(0, 0, false);
+					SetDoFZSource(0, 0, false);
 				}
 				else
 				{
 					try
 					{
-						int zImageId = VFBPlus2.ColorCorrection.DofManager.GetZSourceImageId(ccInfo, image);
-						VFBPlus2.ColorCorrection.DofManager.SetDoFZSource(zImageId, image.Elements[0].id, ccInfo.InvertZ);
+						int zImageId = GetZSourceImageId(ccInfo, image);
+						SetDoFZSource(zImageId, image.Elements[0].id, ccInfo.InvertZ);
 					}
 					catch (InvalidOperationException)
 					{
-						ccInfo.ZSourceType = 3;
+						ccInfo.ZSourceType = DoFZSourceType.None;
 						ccInfo.ZSourceName = string.Empty;
-						VFBPlus2.ColorCorrection.DofManager.SetDoFZSource(0, 0, false);
+						SetDoFZSource(0, 0, false);
 					}
 					catch (SEHException)
 					{
@@ -129,7 +128,7 @@ namespace VFBPlus2.ColorCorrection
 				// change of source settings.
 				ccInfo.DoFZSourceValid = true;
 			}
-			VFBPlus2.ColorCorrection.DofManager.PrepareAperture(ccInfo);
+			PrepareAperture(ccInfo);
 		}
 
 		public unsafe static void PrepareAperture(ColorInfo ccInfo)
@@ -138,27 +137,27 @@ namespace VFBPlus2.ColorCorrection
 			{
 				// The lock rectangle and format must match the 64x64 24bpp bitmap created above,
 				// since the native call writes rows using the stride it is given.
-				BitmapData bitmapData = VFBPlus2.ColorCorrection.DofManager.AperturePreview.LockBits(new Rectangle(0, 0, 64, 64), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
-				VFBPlus2.ColorCorrection.DofManager.CreateDoFAperture(ccInfo.ApertureSides, ccInfo.ApertureAngle, ccInfo.ApertureRoundness, ccInfo.ApertureBorder, (byte*)((void*)bitmapData.Scan0), bitmapData.Stride);
-				VFBPlus2.ColorCorrection.DofManager.AperturePreview.UnlockBits(bitmapData);
+				BitmapData bitmapData = AperturePreview.LockBits(new Rectangle(0, 0, 64, 64), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+				CreateDoFAperture(ccInfo.ApertureSides, ccInfo.ApertureAngle, ccInfo.ApertureRoundness, ccInfo.ApertureBorder, (byte*)((void*)bitmapData.Scan0), bitmapData.Stride);
+				AperturePreview.UnlockBits(bitmapData);
 				ccInfo.DoFApertureValid = true;
 			}
 		}
 
 		public static float GetDepthAtPoint(Point p)
 		{
-			return VFBPlus2.ColorCorrection.DofManager.GetDepthAtPoint(p.X, p.Y);
+			return GetDepthAtPoint(p.X, p.Y);
 		}
 
 		public static bool IsZSourceValid(ColorInfo ccInfo, ImageEntry image)
 		{
-			if (ccInfo.ZSourceType == 3)
+			if (ccInfo.ZSourceType == DoFZSourceType.None)
 			{
 				return true;
 			}
 			try
 			{
-				VFBPlus2.ColorCorrection.DofManager.GetZSourceImageId(ccInfo, image);
+				GetZSourceImageId(ccInfo, image);
 				return true;
 			}
 			catch (InvalidOperationException)
@@ -175,29 +174,29 @@ namespace VFBPlus2.ColorCorrection
 		{
 			switch (ccInfo.ZSourceType)
 			{
-			case 1:
-				foreach (RenderElement current in image.elements)
+			case DoFZSourceType.Element:
+				foreach (RenderElement element in image.elements)
 				{
-					if (current.name == ccInfo.ZSourceName)
+					if (element.name == ccInfo.ZSourceName)
 					{
-						return current.id;
+						return element.id;
 					}
 				}
 				throw new InvalidOperationException("Failed to find element with name: " + ccInfo.ZSourceName);
-			case 2:
+			case DoFZSourceType.External:
 			{
-				foreach (DofImageEntry current2 in VFBPlus2.ColorCorrection.DofManager.AdditionalZSources)
+				foreach (DofImageEntry source in AdditionalZSources)
 				{
-					if (string.Equals(current2.FullPath, ccInfo.ZSourceName, StringComparison.InvariantCultureIgnoreCase))
+					if (string.Equals(source.FullPath, ccInfo.ZSourceName, StringComparison.InvariantCultureIgnoreCase))
 					{
-						return current2.Elements[0].id;
+						return source.Elements[0].id;
 					}
 				}
 				// A path that is not loaded yet is loaded on demand here; this adds it to the
 				// recent list, may evict the oldest entry and raises the change event.
 				if (File.Exists(ccInfo.ZSourceName))
 				{
-					DofImageEntry dofImageEntry = VFBPlus2.ColorCorrection.DofManager.LoadExternalSource(ccInfo.ZSourceName);
+					DofImageEntry dofImageEntry = LoadExternalSource(ccInfo.ZSourceName);
 					if (dofImageEntry != null)
 					{
 						return dofImageEntry.Elements[0].id;
@@ -205,7 +204,7 @@ namespace VFBPlus2.ColorCorrection
 				}
 				throw new InvalidOperationException("Failed to find loaded image: " + ccInfo.ZSourceName);
 			}
-			case 3:
+			case DoFZSourceType.None:
 				throw new InvalidOperationException("shouldn't call GetZSourceImageID if zSourceType is 3 (none)");
 			default:
 				throw new InvalidOperationException("Invalid ZSourceType: " + ccInfo.ZSourceType);

@@ -51,12 +51,12 @@ namespace VFBPlus2.ColorCorrection
 			Title = Resources.DofPanelTitle;
 			ContentHeight = Dpi.Scale(245);
 
-			var boldFont = new Font(this.Font.FontFamily, Dpi.Scale(9f), GraphicsUnit.Pixel);
+			var smallFont = new Font(this.Font.FontFamily, Dpi.Scale(9f), GraphicsUnit.Pixel);
 
 			chkHQ = new CheckButton
 			{
 				Text = "HQ",
-				Font = boldFont,
+				Font = smallFont,
 				Bounds = new Rectangle(ClientSize.Width - Dpi.Scale(60), 1, Dpi.Scale(31), Dpi.Scale(19)),
 				Anchor = AnchorStyles.Top | AnchorStyles.Right
 			};

@@ -12,29 +12,29 @@ namespace VFBPlus2.ColorCorrection
 	/// Panel of blur/sharpen, bloom, glare and denoise sliders that mirror CCInfo; every edit is
 	/// written to CCInfo first and the image is only reprocessed when filters are enabled.
 	/// </summary>
-	internal class FiltersPanel : VFBPlus2.Controls.CollapsablePanel
+	internal class FiltersPanel : CollapsablePanel
 	{
 		#region Private member variables
-		VFBPlus2.Controls.ParameterSlider sldBlurSharpen;
-		VFBPlus2.Controls.ParameterSlider sldBloomSize;
-		VFBPlus2.Controls.ParameterSlider sldBloomWeight;
-		VFBPlus2.Controls.ParameterSlider sldBloomThresh;
-		VFBPlus2.Controls.ParameterSlider sldBloomSat;
-		VFBPlus2.Controls.MaxComboBox cmbGlareSource;
-		VFBPlus2.Controls.ParameterSlider sldGlareSize;
-		VFBPlus2.Controls.ParameterSlider sldGlareWeight;
-		VFBPlus2.Controls.ParameterSlider sldGlareThresh;
-		VFBPlus2.Controls.ParameterSlider sldGlareAdditive;
-		VFBPlus2.Controls.ParameterSlider sldFirefly;
-		VFBPlus2.Controls.ParameterSlider sldNoiseThresh;
+		ParameterSlider sldBlurSharpen;
+		ParameterSlider sldBloomSize;
+		ParameterSlider sldBloomWeight;
+		ParameterSlider sldBloomThresh;
+		ParameterSlider sldBloomSat;
+		MaxComboBox cmbGlareSource;
+		ParameterSlider sldGlareSize;
+		ParameterSlider sldGlareWeight;
+		ParameterSlider sldGlareThresh;
+		ParameterSlider sldGlareAdditive;
+		ParameterSlider sldFirefly;
+		ParameterSlider sldNoiseThresh;
 
-		VFBPlus2.Controls.CustomGroupBox grpBloom;
-		VFBPlus2.Controls.CustomGroupBox grpGlare;
-		VFBPlus2.Controls.CustomGroupBox grpDenoise;
+		CustomGroupBox grpBloom;
+		CustomGroupBox grpGlare;
+		CustomGroupBox grpDenoise;
 		#endregion
 
 		#region Warning PictureBox and ToolTip
-		System.Windows.Forms.PictureBox pbWarning;
+		PictureBox pbWarning;
 		VFBPlus2.Controls.ToolTip toolTip;
 		#endregion
 
@@ -62,40 +62,40 @@ namespace VFBPlus2.ColorCorrection
 			Title = Resources.FiltersPanelTitle;
 			ContentHeight = Dpi.Scale(308);
 
-			sldBlurSharpen = new VFBPlus2.Controls.ParameterSlider(-10.0f, 10.0f, 0.001f, 0.0f, -1.0f, 1.0f);
+			sldBlurSharpen = new ParameterSlider(-10.0f, 10.0f, 0.001f, 0.0f, -1.0f, 1.0f);
 			sldBlurSharpen.DecimalPlaces = 3;
 
-			grpBloom = new VFBPlus2.Controls.CustomGroupBox();
+			grpBloom = new CustomGroupBox();
 			grpBloom.Text = Resources.FiltersPanelBloomGroup;
 
-			grpDenoise = new VFBPlus2.Controls.CustomGroupBox();
+			grpDenoise = new CustomGroupBox();
 			grpDenoise.Text = Resources.FilterPanelDenoiseGroup;
 
-			grpGlare = new VFBPlus2.Controls.CustomGroupBox();
+			grpGlare = new CustomGroupBox();
 			grpGlare.Text = Resources.FiltersPanelGlareGroup;
 
-			sldBloomSize = new VFBPlus2.Controls.ParameterSlider(0.0f, 10.0f, 0.01f, 1.0f, 0.0f, 3.0f);
+			sldBloomSize = new ParameterSlider(0.0f, 10.0f, 0.01f, 1.0f, 0.0f, 3.0f);
 
-			sldBloomWeight = new VFBPlus2.Controls.ParameterSlider(0.0f, 10.0f, 0.001f, 0.0f, 0.0f, 1.0f);
+			sldBloomWeight = new ParameterSlider(0.0f, 10.0f, 0.001f, 0.0f, 0.0f, 1.0f);
 			sldBloomWeight.DecimalPlaces = 3;
 
-			sldBloomThresh = new VFBPlus2.Controls.ParameterSlider(0.0f, 100.0f, 0.01f, 0.0f, 0.0f, 1.0f);
-			sldBloomSat = new VFBPlus2.Controls.ParameterSlider(0.0f, 2.0f, 0.01f, 1.0f);
+			sldBloomThresh = new ParameterSlider(0.0f, 100.0f, 0.01f, 0.0f, 0.0f, 1.0f);
+			sldBloomSat = new ParameterSlider(0.0f, 2.0f, 0.01f, 1.0f);
 
-			cmbGlareSource = new VFBPlus2.Controls.MaxComboBox();
+			cmbGlareSource = new MaxComboBox();
 			cmbGlareSource.DropDownStyle = ComboBoxStyle.DropDownList;
 			cmbGlareSource.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
 
-			sldGlareSize = new VFBPlus2.Controls.ParameterSlider(0.0f, 10.0f, 0.01f, 1.0f, 0.0f, 3.0f);
+			sldGlareSize = new ParameterSlider(0.0f, 10.0f, 0.01f, 1.0f, 0.0f, 3.0f);
 
-			sldGlareWeight = new VFBPlus2.Controls.ParameterSlider(0.0f, 10.0f, 0.001f, 0.0f, 0.0f, 1.0f);
+			sldGlareWeight = new ParameterSlider(0.0f, 10.0f, 0.001f, 0.0f, 0.0f, 1.0f);
 			sldGlareWeight.DecimalPlaces = 3;
 
-			sldGlareThresh = new VFBPlus2.Controls.ParameterSlider(0.0f, 100.0f, 0.01f, 0.0f, 0.0f, 1.0f);
-			sldGlareAdditive = new VFBPlus2.Controls.ParameterSlider(0.0f, 1.0f, 0.01f, 0.5f);
+			sldGlareThresh = new ParameterSlider(0.0f, 100.0f, 0.01f, 0.0f, 0.0f, 1.0f);
+			sldGlareAdditive = new ParameterSlider(0.0f, 1.0f, 0.01f, 0.5f);
 
-			sldFirefly = new VFBPlus2.Controls.ParameterSlider(0.0f, 1.0f, 0.001f, 0.0f);
-			sldNoiseThresh = new VFBPlus2.Controls.ParameterSlider(0.0f, 1.0f, 0.001f, 0.0f);
+			sldFirefly = new ParameterSlider(0.0f, 1.0f, 0.001f, 0.0f);
+			sldNoiseThresh = new ParameterSlider(0.0f, 1.0f, 0.001f, 0.0f);
 
 			int RowHeight = Dpi.Scale(20);
 			int sliderTop = Dpi.Scale(24);
@@ -319,8 +319,8 @@ namespace VFBPlus2.ColorCorrection
 				{
 					// File sources start right after the presets, e.g. with 7 presets index 8 is
 					// file source 1.
-					int lastPresetIndex = GlareManager.NumPresets;
-					int additionalIndex = index - lastPresetIndex;
+					int indexFirstAdditionalSource = GlareManager.NumPresets;
+					int additionalIndex = index - indexFirstAdditionalSource;
 
 					CCInfo.GlareSourceName = GlareManager.AdditionalGlareSources[additionalIndex].FullPath;
 					CCInfo.GlareSourceType = 2;

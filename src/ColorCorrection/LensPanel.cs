@@ -45,36 +45,36 @@ namespace VFBPlus2.ColorCorrection
 
             // group 1
 
-            var g1 = Dpi.Scale(20); //row spacing
-            var h1 = Dpi.Scale(24);
+            var rowSpacing = Dpi.Scale(20);
+            var top = Dpi.Scale(24);
             int left;
             int margin;
             {
                 margin = 8;
-                var f2 = Dpi.Scale(14);
+                var inset = Dpi.Scale(14);
                 left = 1;
                 int end = ClientSize.Width - 3;
 
-                var g2 = g1 - 1; //slider height
+                var sliderHeight = rowSpacing - 1;
 
                 // now layout the sliders.
                 int width;
-                // width is assigned inline here and then shrunk by f2 for the full-width sliders
+                // width is assigned inline here and then shrunk by inset for the full-width sliders
                 // inside the group.
-                this.grpVignette.Bounds = new Rectangle(left, h1, width = end, g2 * 3 + g1 + 2);
-                this.sldIntensity.Bounds = new Rectangle(margin, Dpi.Scale(15), width -= f2, g2);
+                this.grpVignette.Bounds = new Rectangle(left, top, width = end, sliderHeight * 3 + rowSpacing + 2);
+                this.sldIntensity.Bounds = new Rectangle(margin, Dpi.Scale(15), width -= inset, sliderHeight);
 
                 // Splits the row into two equal columns with room for the square pick button of
-                // size g1 after them.
-                var col = width/2 - g1/2;
-                this.sldOffsetX.Bounds = new Rectangle(margin, Dpi.Scale(15) + g1, col, g2);
-                this.sldOffsetY.Bounds = new Rectangle(sldOffsetX.Bounds.Right , Dpi.Scale(15) +  g1, col, g2);
-                this.sldFalloff.Bounds = new Rectangle(margin, this.sldOffsetX.Bounds.Bottom+1, width, g2);
-                this.chkPickOffset.Bounds = new Rectangle(sldOffsetY.Bounds.Right + 1, Dpi.Scale(15) + g1, g1, g1);
+                // size rowSpacing after them.
+                var col = width/2 - rowSpacing/2;
+                this.sldOffsetX.Bounds = new Rectangle(margin, Dpi.Scale(15) + rowSpacing, col, sliderHeight);
+                this.sldOffsetY.Bounds = new Rectangle(sldOffsetX.Bounds.Right , Dpi.Scale(15) +  rowSpacing, col, sliderHeight);
+                this.sldFalloff.Bounds = new Rectangle(margin, this.sldOffsetX.Bounds.Bottom+1, width, sliderHeight);
+                this.chkPickOffset.Bounds = new Rectangle(sldOffsetY.Bounds.Right + 1, Dpi.Scale(15) + rowSpacing, rowSpacing, rowSpacing);
 
                 // The aberration slider sits outside the group, 3 pixels below it, so disabling
                 // the group does not disable it.
-                sldCA.Bounds = new Rectangle(left, grpVignette.Bottom + 3, end, g2);
+                sldCA.Bounds = new Rectangle(left, grpVignette.Bottom + 3, end, sliderHeight);
                 
             }
 
@@ -97,7 +97,7 @@ namespace VFBPlus2.ColorCorrection
             this.sldCA.ValueChanged += sldCA_ValueChanged;
             this.sldCA.ChannelsChanged += sldCA_ChannelsChanged;
 
-            Root.VFB.PointPicked += VFB_FocalPointSelected;
+            Root.VFB.PointPicked += VFB_PointPicked;
             Root.VFB.PickModeChanged += VFB_PickModeChanged;
 
             this.Controls.AddRange(new Control[] { this.grpVignette, this.sldCA });
@@ -138,7 +138,7 @@ namespace VFBPlus2.ColorCorrection
         /// Points picked in any other pick mode belong to other tools and must not move the
         /// vignette centre.
         /// </summary>
-        private void VFB_FocalPointSelected(object sender, PointEventArgs e)
+        private void VFB_PointPicked(object sender, PointEventArgs e)
         {
             if (Root.VFB.PickMode != PickCommandMode.VignetteCenter)
                 return;

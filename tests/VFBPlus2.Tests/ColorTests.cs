@@ -244,8 +244,6 @@ namespace VFBPlus2.Tests
 			Assert.InRange(c.G - c.B, -3, 3);
 		}
 
-		// Slips (GAPS §5)
-
 		[Fact]
 		public void PointsSharingAnXStayInOrderAfterTheNudge()
 		{

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
-using VFBPlus2.ColorCorrection;
 
 namespace VFBPlus2.ColorCorrection
 {
@@ -195,16 +194,16 @@ namespace VFBPlus2.ColorCorrection
 					// Preset type, so let's get the int ID and pass it to the plugin
 					try
 					{
-						int presetId = GlareManager.GetPresetId(ccInfo.GlareSourceName);
+						int presetId = GetPresetId(ccInfo.GlareSourceName);
 						SetGlarePreset(presetId);
 					}
 					catch (ArgumentException)
 					{
 						// The Glare Preset requested isn't valid, revert to default
 						Logger.Log("Failed to find preset with name {0}. Reverting to default", ccInfo.GlareSourceName ?? String.Empty);
-						ccInfo.GlareSourceName = GlareManager.GetPresetByIndex(0).Name;
+						ccInfo.GlareSourceName = GetPresetByIndex(0).Name;
 
-						SetGlarePreset(GlareManager.GetPresetByIndex(0).Id);
+						SetGlarePreset(GetPresetByIndex(0).Id);
 					}
 				}
 				else
@@ -222,9 +221,9 @@ namespace VFBPlus2.ColorCorrection
 						// Fallback rewrites CCInfo to the first preset so later passes do not
 						// retry the missing file.
 						ccInfo.GlareSourceType = 1;
-						ccInfo.GlareSourceName = GlareManager.GetPresetByIndex(0).Name;
+						ccInfo.GlareSourceName = GetPresetByIndex(0).Name;
 
-						SetGlarePreset(GlareManager.GetPresetByIndex(0).Id);
+						SetGlarePreset(GetPresetByIndex(0).Id);
 					}
 				}
 
@@ -248,7 +247,7 @@ namespace VFBPlus2.ColorCorrection
 				case 2:
 					try
 					{
-						GlareManager.GetGlareSourceImageId(ccInfo, image);
+						GetGlareSourceImageId(ccInfo, image);
 						return true;
 					}
 					catch (InvalidOperationException)
