@@ -215,7 +215,7 @@ namespace VFBPlus2.ColorCorrection
             sRGB = false;
 
 
-            curvesInfo = new ColorCorrection.CurvesInfo(true);
+            curvesInfo = new CurvesInfo(true);
 
             blurSharpen = 0f;
 
@@ -1023,7 +1023,7 @@ namespace VFBPlus2.ColorCorrection
         /// 0..255. Values already within 1 are left as they are. For example, (2, 1, 0.5) becomes
         /// (1, 0.5, 0.25), giving RGB (255, 127, 63).
         /// </summary>
-        internal System.Drawing.Color GetNormalizedWhiteBalanceColor()
+        internal Color GetNormalizedWhiteBalanceColor()
         {
             float r = this.whiteBalanceR;
             float g = this.whiteBalanceG;
@@ -1037,7 +1037,7 @@ namespace VFBPlus2.ColorCorrection
                 b /= max;
             }
 
-            return System.Drawing.Color.FromArgb((byte)(r * 255), (byte)(g * 255), (byte)(b * 255));
+            return Color.FromArgb((byte)(r * 255), (byte)(g * 255), (byte)(b * 255));
         }
 
         /// <summary>

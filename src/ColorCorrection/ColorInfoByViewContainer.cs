@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
-using VFBPlus2.ColorCorrection;
 
 namespace VFBPlus2.ColorCorrection
 {
@@ -37,10 +36,10 @@ namespace VFBPlus2.ColorCorrection
 
         public bool ContainsColorInfo(ColorInfo c)
         {
-            foreach(ColorInfo c2 in colorInfos.Values)
+            foreach(ColorInfo stored in colorInfos.Values)
             {
                 // Uses ==, which compares references unless ColorInfo overloads it.
-                if(c == c2)
+                if(c == stored)
                 {
                     return true;
                 }
@@ -54,9 +53,9 @@ namespace VFBPlus2.ColorCorrection
             {
                 ColorInfoByViewEntry[] r = new ColorInfoByViewEntry[colorInfos.Count];
                 int i = 0;
-                foreach (int n in colorInfos.Keys)
+                foreach (int nodeHandle in colorInfos.Keys)
                 {
-                    r[i] = new ColorInfoByViewEntry { Key = n, Value = colorInfos[n] };
+                    r[i] = new ColorInfoByViewEntry { Key = nodeHandle, Value = colorInfos[nodeHandle] };
                     i++;
                 }
                 return r;
@@ -74,15 +73,15 @@ namespace VFBPlus2.ColorCorrection
 
         internal string Serialize()
         {
-            XmlSerializer xml = new XmlSerializer(typeof(ColorInfoByViewContainer));
-            XmlWriterSettings s = new XmlWriterSettings();
-            s.Indent = true;
-            s.NewLineHandling = NewLineHandling.None;
-            s.Encoding = Helpers.UTF8;
+            XmlSerializer serializer = new XmlSerializer(typeof(ColorInfoByViewContainer));
+            XmlWriterSettings settings = new XmlWriterSettings();
+            settings.Indent = true;
+            settings.NewLineHandling = NewLineHandling.None;
+            settings.Encoding = Helpers.UTF8;
             using(MemoryStream ms = new MemoryStream())
             using (XmlTextWriter tw = new XmlTextWriter(ms, Helpers.UTF8))
             {
-                xml.Serialize(tw, this);
+                serializer.Serialize(tw, this);
                 return Helpers.EncodeBase64(ms.ToArray());
             }
         }
@@ -94,17 +93,17 @@ namespace VFBPlus2.ColorCorrection
             {
                 xmlString = Helpers.DecodeBase64(xmlString);
             }
-            XmlSerializer xml = new XmlSerializer(typeof(ColorInfoByViewContainer));
+            XmlSerializer serializer = new XmlSerializer(typeof(ColorInfoByViewContainer));
             using (StringReader sr = new StringReader(xmlString))
             using (XmlTextReader tr = new XmlTextReader(sr))
             {
                 // DTDs are rejected and no external resources are resolved while reading.
                 tr.DtdProcessing = DtdProcessing.Prohibit;
                 tr.XmlResolver = null;
-                ColorInfoByViewContainer c = (ColorInfoByViewContainer)xml.Deserialize(tr);
+                ColorInfoByViewContainer loaded = (ColorInfoByViewContainer)serializer.Deserialize(tr);
                 // The whole dictionary is replaced, so entries absent from the string are dropped.
                 // Each info then rebuilds what the string does not hold.
-                this.colorInfos = c.colorInfos;
+                this.colorInfos = loaded.colorInfos;
                 foreach (ColorInfo ci in colorInfos.Values)
                 {
                     ci.Load3DLut();

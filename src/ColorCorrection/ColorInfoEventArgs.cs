@@ -1,6 +1,5 @@
 using System;
 using System.Drawing.Drawing2D;
-using VFBPlus2;
 
 namespace VFBPlus2.ColorCorrection
 {

@@ -23,22 +23,22 @@ namespace VFBPlus2.ColorCorrection
         /// </summary>
         public void Initialize(int size, float[] values)
         {
-            int Size2 = size + 1;
-            Values = new float[Size2 * Size2 * Size2 * 3];
+            int paddedSize = size + 1;
+            Values = new float[paddedSize * paddedSize * paddedSize * 3];
             Size = size;
             int count = 0;
-            for (int b = 0; b < Size2; b++)
+            for (int b = 0; b < paddedSize; b++)
             {
                 // The extra index size reuses the last source index size - 1, duplicating the
                 // edge.
                 int bb = b == size ? b - 1 : b;
                 int bbs = bb * size * size;
-                for (int g = 0; g < Size2; g++)
+                for (int g = 0; g < paddedSize; g++)
                 {
                     int gg = g == size ? g - 1 : g;
                     int ggs = gg * size;
                     int ofs = ggs + bbs;
-                    for (int r = 0; r < Size2; r++)
+                    for (int r = 0; r < paddedSize; r++)
                     {
                         int rr = r == size ? r - 1 : r;
                         int rrs = (rr + ofs) * 3;
@@ -57,9 +57,9 @@ namespace VFBPlus2.ColorCorrection
         /// </summary>
         public unsafe void Set_LUT()
         {
-            fixed (float* ptest = Values)
+            fixed (float* valuesPtr = Values)
             {
-                ID = Create3DLUT(Size, ptest);
+                ID = Create3DLUT(Size, valuesPtr);
             }
         }
         /// <summary>

@@ -213,12 +213,12 @@ namespace VFBPlus2.ColorCorrection
 
             if (this.Enabled)
             {
-                foreach (Curve p in curves)
+                foreach (Curve curve in curves)
                 { 
-                    if (p != activeCurve)
+                    if (curve != activeCurve)
                     { 
-                        PointF[] points = p.PaintPoints(this.Width, this.Height);
-                        e.Graphics.DrawLines(p.InactivePen, points);
+                        PointF[] points = curve.PaintPoints(this.Width, this.Height);
+                        e.Graphics.DrawLines(curve.InactivePen, points);
                     }
                 }
 
@@ -234,15 +234,15 @@ namespace VFBPlus2.ColorCorrection
                 }
 
 
-                RectangleF[] points2 = activeCurve.GetPointsDisplayBounds(this.Width, this.Height, this.ptSize);
-                for (int i = 0; i < points2.Length; i++)
+                RectangleF[] pointBounds = activeCurve.GetPointsDisplayBounds(this.Width, this.Height, this.ptSize);
+                for (int i = 0; i < pointBounds.Length; i++)
                 {
                     if (i == dragging)
                     {
-                        e.Graphics.FillEllipse(activeCurve.ForeBrush, points2[i]);
+                        e.Graphics.FillEllipse(activeCurve.ForeBrush, pointBounds[i]);
                     }
-                    e.Graphics.FillEllipse((i == this.hovering ? activeCurve.BackBrush : activeCurve.ForeBrush), points2[i]);
-                    e.Graphics.DrawEllipse((i == this.hovering ? activeCurve.ForePen : activeCurve.BackPen), points2[i]);
+                    e.Graphics.FillEllipse((i == this.hovering ? activeCurve.BackBrush : activeCurve.ForeBrush), pointBounds[i]);
+                    e.Graphics.DrawEllipse((i == this.hovering ? activeCurve.ForePen : activeCurve.BackPen), pointBounds[i]);
                     
                    
                 }

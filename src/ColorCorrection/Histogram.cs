@@ -78,10 +78,10 @@ namespace VFBPlus2.ColorCorrection
             Disabled = Root.Settings.disableHistogramOnRender && Root.IsRendering;
             if (disabled)
                 return;
-            BitmapData d = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height),
+            BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height),
                 ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-            UpdateHistogram((byte*)d.Scan0.ToPointer(), d.Stride, d.Height);
-            bitmap.UnlockBits(d);
+            UpdateHistogram((byte*)bitmapData.Scan0.ToPointer(), bitmapData.Stride, bitmapData.Height);
+            bitmap.UnlockBits(bitmapData);
         }
 
         protected override void OnPaint(PaintEventArgs e)

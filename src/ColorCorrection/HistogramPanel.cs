@@ -5,7 +5,7 @@ using VFBPlus2.Controls;
 
 namespace VFBPlus2.ColorCorrection
 {
-	internal class HistogramPanel : VFBPlus2.Controls.CollapsablePanel
+	internal class HistogramPanel : CollapsablePanel
 	{
 		private Histogram histogram;
 

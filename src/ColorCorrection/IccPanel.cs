@@ -29,7 +29,7 @@ namespace VFBPlus2.ColorCorrection
 			int width = ClientSize.Width - 3;
 
 			labFile = new PathLabel { Bounds = new Rectangle(8, y + 3, width - row * 2 - 10, row - 4) };
-			btnLoad = new MaxButton { Image = Root.IconProvider.GetIcon(31), Bounds = new Rectangle(width - row * 2 + 1, y, row, row), FrameOnMouseOverOnly = true };
+			btnLoad = new MaxButton { Image = Root.IconProvider.GetIcon(MaxFileIcons.FileLoad_16), Bounds = new Rectangle(width - row * 2 + 1, y, row, row), FrameOnMouseOverOnly = true };
 			btnRemove = new MaxButton { Image = Root.IconProvider.GetIcon(53), Bounds = new Rectangle(width - row + 1, y, row, row), FrameOnMouseOverOnly = true };
 			owner.tooltip.SetControlTip(btnLoad, "Load ICC profile");
 			owner.tooltip.SetControlTip(btnRemove, "Remove ICC profile");

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using VFBPlus2;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 
@@ -78,7 +77,7 @@ namespace VFBPlus2.ColorCorrection
 
             bool is3DLUT = false;
             List<float> values = new List<float>();
-            int TableSize = 0;
+            int tableSize = 0;
             char[] delimiters = new char[] { ' ' };
 
             foreach (String line in lines)
@@ -116,17 +115,17 @@ namespace VFBPlus2.ColorCorrection
                 {
                     // Skips the 11-character keyword and one separator; a missing or non-numeric
                     // size throws here.
-                    TableSize = int.Parse(line.Substring(12).Trim());
+                    tableSize = int.Parse(line.Substring(12).Trim());
                     is3DLUT = true;
                 }
                 else if (is3DLUT)
                 {
                     // Splits on single spaces without dropping empty entries, so a data line must
                     // start with its first number and use one space between values.
-                    String[] str = line.Split(delimiters);
-                    values.Add(float.Parse(str[0], System.Globalization.CultureInfo.InvariantCulture));
-                    values.Add(float.Parse(str[1], System.Globalization.CultureInfo.InvariantCulture));
-                    values.Add(float.Parse(str[2], System.Globalization.CultureInfo.InvariantCulture));
+                    String[] parts = line.Split(delimiters);
+                    values.Add(float.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture));
+                    values.Add(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
+                    values.Add(float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
@@ -137,9 +136,9 @@ namespace VFBPlus2.ColorCorrection
 
             // The file must hold exactly size cubed RGB triples, three floats each. Example:
             // LUT_3D_SIZE 17 needs 17*17*17*3 = 14739 values.
-            if (values.Count != TableSize * TableSize * TableSize * 3)
+            if (values.Count != tableSize * tableSize * tableSize * 3)
             {
-                throw new Exception(String.Format(Resources.LUTValueMismatch, TableSize * TableSize * TableSize * 3, values.Count));
+                throw new Exception(String.Format(Resources.LUTValueMismatch, tableSize * tableSize * tableSize * 3, values.Count));
             }
 
             // if no Title was present, use filename instead
@@ -156,7 +155,7 @@ namespace VFBPlus2.ColorCorrection
                 }
             }
 
-            lut.Initialize(TableSize, values.ToArray());
+            lut.Initialize(tableSize, values.ToArray());
 
             return lut;
         }

@@ -27,7 +27,7 @@ namespace VFBPlus2.ColorCorrection
 			int width = ClientSize.Width - 3;
 
 			labFile = new PathLabel { Bounds = new Rectangle(8, y + 3, width - row - 10, row - 4) };
-			btnLoad = new MaxButton { Image = Root.IconProvider.GetIcon(31), Bounds = new Rectangle(width - row + 1, y, row, row), FrameOnMouseOverOnly = true };
+			btnLoad = new MaxButton { Image = Root.IconProvider.GetIcon(MaxFileIcons.FileLoad_16), Bounds = new Rectangle(width - row + 1, y, row, row), FrameOnMouseOverOnly = true };
 			owner.tooltip.SetControlTip(btnLoad, "Load LUT (.cube)");
 			chkLog = new CheckBox { Text = "Logarithmic", Bounds = new Rectangle(8, y + row, width / 2 - 8, row) };
 			chkReverse = new CheckBox { Text = "Reverse order", Bounds = new Rectangle(width / 2, y + row, width / 2, row) };

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using VFBPlus2;
 using VFBPlus2.Controls;
 
 namespace VFBPlus2.Settings
