@@ -335,20 +335,20 @@ namespace VFBPlus2.Stamper
             int total = layersGV.SelectedRows.Count;
             if (total > 0)
             {
-                int i = 0;
-                int j = 0;
-                int k = 0;
+                int textCount = 0;
+                int rectCount = 0;
+                int imageCount = 0;
                 foreach (DataGridViewRow R in layersGV.SelectedRows)
                 {
                     if (Layers[R.Index] is StamperTextLayer)
-                        i++;
+                        textCount++;
                     else if (Layers[R.Index] is StamperRectangleLayer)
-                        j++;
+                        rectCount++;
                     else if (Layers[R.Index] is StamperImageLayer)
-                        k++;
+                        imageCount++;
                 }
 
-                if (i == total)
+                if (textCount == total)
                 {
                     // The panel is swapped only when a different type is needed; otherwise the
                     // shown panel is just refreshed.
@@ -359,7 +359,7 @@ namespace VFBPlus2.Stamper
                     }
                     textLayerPanel.UpdatePanel();
                 }
-                else if (j == total)
+                else if (rectCount == total)
                 {
                     if (!pnlLayerSettings.Controls.Contains(rectLayerPanel))
                     {
@@ -368,7 +368,7 @@ namespace VFBPlus2.Stamper
                     }
                     rectLayerPanel.UpdatePanel();
                 }
-                else if (k == total)
+                else if (imageCount == total)
                 {
                     if (!pnlLayerSettings.Controls.Contains(imageLayerPanel))
                     {
@@ -419,9 +419,9 @@ namespace VFBPlus2.Stamper
 
         private void layersGV_MouseClick(object sender, MouseEventArgs e)
         {
-            var L = layersGV.HitTest(e.Location.X, e.Location.Y);
+            var hit = layersGV.HitTest(e.Location.X, e.Location.Y);
             // A click outside any cell deselects all layers.
-            if (L.Equals(DataGridView.HitTestInfo.Nowhere))
+            if (hit.Equals(DataGridView.HitTestInfo.Nowhere))
             {
                 layersGV.ClearSelection();
                 return;
@@ -429,9 +429,9 @@ namespace VFBPlus2.Stamper
 
 
             // Columns 3 and 4 are the up and down button columns.
-            if (L.ColumnIndex == 3)
+            if (hit.ColumnIndex == 3)
             {
-                int i = L.RowIndex;
+                int i = hit.RowIndex;
                 // The top layer cannot move up.
                 if (i == 0)
                     return;
@@ -451,9 +451,9 @@ namespace VFBPlus2.Stamper
                 layersGV.Rows[i - 1].Selected = true;
                 layersGV.Rows[i].Selected = false;
             }
-            else if (L.ColumnIndex == 4) 
+            else if (hit.ColumnIndex == 4) 
             {
-                int i = L.RowIndex;
+                int i = hit.RowIndex;
                 // The bottom layer cannot move down.
                 if (i == layersGV.RowCount - 1)
                     return;

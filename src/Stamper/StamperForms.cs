@@ -142,11 +142,11 @@ namespace VFBPlus2.Stamper
 		/// </summary>
 		internal void UpdatePanel()
 		{
-			spnWidth.ValueChanged -= new System.EventHandler(this.spnWidth_ValueChanged);
-			spnHeight.ValueChanged -= new System.EventHandler(this.spnHeight_ValueChanged);
-			spnStartOpacity.ValueChanged -= new System.EventHandler(spnStartOpacity_ValueChanged);
-			spnEndOpacity.ValueChanged -= new System.EventHandler(spnEndOpacity_ValueChanged);
-			spnAngle.ValueChanged -= new System.EventHandler(spnAngle_ValueChanged);
+			spnWidth.ValueChanged -= new EventHandler(this.spnWidth_ValueChanged);
+			spnHeight.ValueChanged -= new EventHandler(this.spnHeight_ValueChanged);
+			spnStartOpacity.ValueChanged -= new EventHandler(spnStartOpacity_ValueChanged);
+			spnEndOpacity.ValueChanged -= new EventHandler(spnEndOpacity_ValueChanged);
+			spnAngle.ValueChanged -= new EventHandler(spnAngle_ValueChanged);
 
 			StamperRectangleLayer layer = Layers[layersGV.SelectedRows[0].Index] as StamperRectangleLayer;
 			spnWidth.IntValue = layer.Width;
@@ -186,11 +186,11 @@ namespace VFBPlus2.Stamper
 
 			// Handlers are only re-attached after all values are set, so later user edits apply to
 			// the whole selection again.
-			spnWidth.ValueChanged += new System.EventHandler(this.spnWidth_ValueChanged);
-			spnHeight.ValueChanged += new System.EventHandler(this.spnHeight_ValueChanged);
-			spnStartOpacity.ValueChanged += new System.EventHandler(spnStartOpacity_ValueChanged);
-			spnEndOpacity.ValueChanged += new System.EventHandler(spnEndOpacity_ValueChanged);
-			spnAngle.ValueChanged += new System.EventHandler(spnAngle_ValueChanged);
+			spnWidth.ValueChanged += new EventHandler(this.spnWidth_ValueChanged);
+			spnHeight.ValueChanged += new EventHandler(this.spnHeight_ValueChanged);
+			spnStartOpacity.ValueChanged += new EventHandler(spnStartOpacity_ValueChanged);
+			spnEndOpacity.ValueChanged += new EventHandler(spnEndOpacity_ValueChanged);
+			spnAngle.ValueChanged += new EventHandler(spnAngle_ValueChanged);
 		}
 
 		protected override void Dispose(bool disposing)

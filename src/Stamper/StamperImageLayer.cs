@@ -172,7 +172,7 @@ namespace VFBPlus2.Stamper
 
             name = defaultName;
             alignment = ContentAlignment.BottomLeft;
-            offset = new System.Drawing.Point(0, 0);
+            offset = new Point(0, 0);
 
             // These are percentages of the bitmap's pixel size once one is loaded. Without a
             // bitmap, Update uses them as raw pixels for the placeholder.
@@ -206,19 +206,19 @@ namespace VFBPlus2.Stamper
                 {
                     // The tile step is the tile size plus a spacing percentage of it, e.g. width
                     // 200 with spacing 25 gives 250.
-                    int biw = (int)(Bounds.Width * (1f + spacingWidth / 100f));
-                    int bih = (int)(Bounds.Height * (1f + spacingHeight / 100f));
+                    int stepX = (int)(Bounds.Width * (1f + spacingWidth / 100f));
+                    int stepY = (int)(Bounds.Height * (1f + spacingHeight / 100f));
 
                     // Steps back by whole tiles so the grid stays aligned to the layer's own
                     // position and the first tile starts in (-step, 0]. For example, X 130 with
                     // step 250 gives -120; X -300 gives -50.
-                    int startX = r.X - (int)Math.Ceiling((float)r.X / (float)biw) * biw;
-                    int startY = r.Y - (int)Math.Ceiling((float)r.Y / (float)bih) * bih;
+                    int startX = r.X - (int)Math.Ceiling((float)r.X / (float)stepX) * stepX;
+                    int startY = r.Y - (int)Math.Ceiling((float)r.Y / (float)stepY) * stepY;
 
                     // Enough tiles to reach the far edge of the owner image, e.g. start -120,
                     // image 1000, step 250 gives ceil(1120 / 250) = 5.
-                    int countX = (int)Math.Ceiling((float)(Math.Abs(startX) + owner.ImageSize.Width) / (float)biw);
-                    int countY = (int)Math.Ceiling((float)(Math.Abs(startY) + owner.ImageSize.Height) / (float)bih);
+                    int countX = (int)Math.Ceiling((float)(Math.Abs(startX) + owner.ImageSize.Width) / (float)stepX);
+                    int countY = (int)Math.Ceiling((float)(Math.Abs(startY) + owner.ImageSize.Height) / (float)stepY);
 
                     for (int w = 0; w < countX; w++)
                     {
@@ -227,7 +227,7 @@ namespace VFBPlus2.Stamper
                             // Every tile is drawn at the layer size. Spacing only widens the step,
                             // which leaves gaps between tiles.
                             g.DrawImage(image
-                                , new Rectangle(startX + w * biw, startY + h * bih, r.Width, r.Height)
+                                , new Rectangle(startX + w * stepX, startY + h * stepY, r.Width, r.Height)
                                 , 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attributes);
                         }
                     }
@@ -305,7 +305,7 @@ namespace VFBPlus2.Stamper
             switch (alignment)
             {
                 case ContentAlignment.BottomCenter:
-                    p = new PointF((int)(s.Width / 2 - w / 2), s.Height - h);
+                    p = new PointF(s.Width / 2 - w / 2, s.Height - h);
                     break;
                 case ContentAlignment.BottomLeft:
                     p = new PointF(0, s.Height - h);

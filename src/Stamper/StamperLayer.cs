@@ -93,7 +93,7 @@ namespace VFBPlus2.Stamper
             enabled = true;
 
             alignment = ContentAlignment.BottomLeft;
-            offset = new System.Drawing.Point(0, 0);
+            offset = new Point(0, 0);
         }
 
         public virtual void Paint(Graphics g, bool showSelectionFrame, Pen linePen, Pen controlPen) { }

@@ -127,7 +127,7 @@ namespace VFBPlus2.Stamper
 
             name = defaultName;
             alignment = ContentAlignment.BottomLeft;
-            offset = new System.Drawing.Point(0, 0);
+            offset = new Point(0, 0);
 
             width = 500;
             height = 25;
@@ -170,31 +170,31 @@ namespace VFBPlus2.Stamper
             {
                 case ContentAlignment.BottomCenter:
                     // Integer division, e.g. image width 1001 and width 500 give 500 - 250 = 250.
-                    p = new PointF((int)(s.Width / 2 - width / 2), (int)(s.Height - height));
+                    p = new PointF(s.Width / 2 - width / 2, s.Height - height);
                     break;
                 case ContentAlignment.BottomLeft:
-                    p = new PointF(0, (int)(s.Height - height));
+                    p = new PointF(0, s.Height - height);
                     break;
                 case ContentAlignment.BottomRight:
-                    p = new PointF((int)(s.Width - width), (int)(s.Height - height));
+                    p = new PointF(s.Width - width, s.Height - height);
                     break;
                 case ContentAlignment.MiddleCenter:
-                    p = new PointF((int)(s.Width / 2 - width / 2), (int)(s.Height / 2 - height / 2));
+                    p = new PointF(s.Width / 2 - width / 2, s.Height / 2 - height / 2);
                     break;
                 case ContentAlignment.MiddleLeft:
                     p = new PointF(0, s.Height / 2 - height / 2);
                     break;
                 case ContentAlignment.MiddleRight:
-                    p = new PointF(s.Width - width, (int)(s.Height / 2 - height / 2));
+                    p = new PointF(s.Width - width, s.Height / 2 - height / 2);
                     break;
                 case ContentAlignment.TopCenter:
-                    p = new PointF((int)(s.Width / 2 - width / 2), 0);
+                    p = new PointF(s.Width / 2 - width / 2, 0);
                     break;
                 case ContentAlignment.TopLeft:
                     p = new PointF(0, 0);
                     break;
                 case ContentAlignment.TopRight:
-                    p = new PointF((int)(s.Width - width), 0);
+                    p = new PointF(s.Width - width, 0);
                     break;
             }
 

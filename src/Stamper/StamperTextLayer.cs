@@ -294,7 +294,7 @@ namespace VFBPlus2.Stamper
             foreColor = Color.FromArgb(250, 250, 250);
             font = new Font(SystemFonts.DefaultFont.FontFamily, 16, FontStyle.Regular);
             opacity = 100;
-            offset = new System.Drawing.Point(-5, -5);
+            offset = new Point(-5, -5);
 
             strokeEnabled = true;
             strokeColor = Color.FromArgb(64, 64, 64);
@@ -342,7 +342,7 @@ namespace VFBPlus2.Stamper
             {
                 //glow
                 int penAlpha = (int)Math.Ceiling((double)((glowOpacity * 2.55f)
-                    / (float)Math.Max((glowWidth / 1.5f), 1f)));
+                    / Math.Max((glowWidth / 1.5f), 1f)));
                 using (Pen p = new Pen(Color.FromArgb(penAlpha, glowColor)))
                 {
                     p.LineJoin = LineJoin.Round;

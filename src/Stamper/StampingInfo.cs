@@ -379,11 +379,11 @@ namespace VFBPlus2.Stamper
 			txtSettings.NewLineHandling = NewLineHandling.None;
 
 			//serialize to file
-			var SerializableStamperInfo = new SerializableStamperInfo();
-			SerializableStamperInfo.Active = active;
-			SerializableStamperInfo.Layers = layers.ToArray();
+			var stamperInfo = new SerializableStamperInfo();
+			stamperInfo.Active = active;
+			stamperInfo.Layers = layers.ToArray();
 			using (var writer = XmlWriter.Create(fileName, txtSettings))
-				serializer.Serialize(writer, SerializableStamperInfo);
+				serializer.Serialize(writer, stamperInfo);
 		}
 
 
@@ -406,10 +406,10 @@ namespace VFBPlus2.Stamper
 			{
 				using (XmlTextWriter writer = new XmlTextWriter(ms, Helpers.UTF8))
 				{
-					var SerializableStamperInfo = new SerializableStamperInfo();
-					SerializableStamperInfo.Active = active;
-					SerializableStamperInfo.Layers = layers.ToArray();
-					serializer.Serialize(writer, SerializableStamperInfo);
+					var stamperInfo = new SerializableStamperInfo();
+					stamperInfo.Active = active;
+					stamperInfo.Layers = layers.ToArray();
+					serializer.Serialize(writer, stamperInfo);
 
 					string xmlB64 = Helpers.EncodeBase64(ms.ToArray());
 					return xmlB64;
@@ -442,9 +442,9 @@ namespace VFBPlus2.Stamper
 					// not fetched.
 					reader.XmlResolver = null;
 					var serializer = new XmlSerializer(typeof(SerializableStamperInfo), new Type[] { typeof(StamperTextLayer), typeof(StamperRectangleLayer), typeof(StamperImageLayer) });
-					var SerializableStamperInfo = (SerializableStamperInfo)serializer.Deserialize(reader);
-					loadedLayers = SerializableStamperInfo.Layers;
-					Active = SerializableStamperInfo.Active;
+					var stamperInfo = (SerializableStamperInfo)serializer.Deserialize(reader);
+					loadedLayers = stamperInfo.Layers;
+					Active = stamperInfo.Active;
 					if (Root.StamperForm != null) Root.StamperForm.UpdateUI();
 				}
 			}
@@ -514,9 +514,9 @@ namespace VFBPlus2.Stamper
 				using (var reader = new XmlTextReader(strReader))
 				{
 					reader.XmlResolver = null;
-					var SerializableStamperInfo = (SerializableStamperInfo)serializer.Deserialize(reader);
-					loadedLayers = SerializableStamperInfo.Layers;
-					Active = SerializableStamperInfo.Active;
+					var stamperInfo = (SerializableStamperInfo)serializer.Deserialize(reader);
+					loadedLayers = stamperInfo.Layers;
+					Active = stamperInfo.Active;
 					if (Root.StamperForm != null) Root.StamperForm.UpdateUI();
 				}
 			}

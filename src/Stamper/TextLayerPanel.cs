@@ -125,7 +125,7 @@ namespace VFBPlus2.Stamper
 		/// the combo itself. Reading cmb.Handle creates the handle if needed. The result of
 		/// GetComboBoxInfo is ignored, so on failure the zeroed struct gives IntPtr.Zero.
 		/// </summary>
-		IntPtr HwndDropDown(System.Windows.Forms.ComboBox cmb)
+		IntPtr HwndDropDown(ComboBox cmb)
 		{
 			COMBOBOXINFO info = new COMBOBOXINFO();
 			// cbSize must hold the struct size before the call, or GetComboBoxInfo rejects the
