@@ -40,7 +40,7 @@ namespace VFBPlus2.FilmStrip {
 		/// <summary>
 		/// Position in the images list, or -1 when no thumbnail is hovered.
 		/// </summary>
-		private int mouseOverRect;
+		private int hoveredIndex;
 		private readonly VFBPlus2.Controls.ToolTip toolTip;
 
 		private string viewFilter;
@@ -76,7 +76,7 @@ namespace VFBPlus2.FilmStrip {
 			stringF = new StringFormat {Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center};
 
 			toolTip = new VFBPlus2.Controls.ToolTip();
-			mouseOverRect = -1;
+			hoveredIndex = -1;
 
 			Root.History.ImageAdded += History_ImageAdded;
 			Root.History.ImageRemoved += History_ImageRemoved;
@@ -197,11 +197,11 @@ namespace VFBPlus2.FilmStrip {
 		private void DrawFrame(Graphics g, string txt, Color col, int xPos, Rectangle rect) {
 			// Border width grows with height, e.g. 4 px at Height 100. Inset keeps it inside the
 			// thumbnail bounds.
-			using (Pen textPen = new Pen(col, Height / 50.0f + 2.0f)) {
-				textPen.Alignment = PenAlignment.Inset;
+			using (Pen framePen = new Pen(col, Height / 50.0f + 2.0f)) {
+				framePen.Alignment = PenAlignment.Inset;
 
 				using (GraphicsPath filmPath = new GraphicsPath()) {
-					g.DrawRectangle(textPen, rect);
+					g.DrawRectangle(framePen, rect);
 					filmPath.AddString(txt, Font.FontFamily, (int)Font.Style, 13, new Point(xPos, 5), StringFormat.GenericDefault);
 
 					using (Pen filmPen = new Pen(Color.Black, 3)) {
@@ -237,11 +237,11 @@ namespace VFBPlus2.FilmStrip {
 
 			using (Matrix oldTransform = e.Graphics.Transform.Clone()) {
 				// translate to scroll position
-				using (Matrix original = new Matrix()) {
+				using (Matrix scrollTransform = new Matrix()) {
 					// Converts the thumb offset into the content shift, using the same factor as
 					// the hit tests.
-					original.Translate((int)(-scrollOffset * ((float)contentWidth / Width)), 0);
-					e.Graphics.Transform = original;
+					scrollTransform.Translate((int)(-scrollOffset * ((float)contentWidth / Width)), 0);
+					e.Graphics.Transform = scrollTransform;
 
 					// draw images
 					foreach (ImageThumbnailInfo img in images) {
@@ -353,8 +353,8 @@ namespace VFBPlus2.FilmStrip {
 					if (images[c].Bounds.Contains(location)) {
 						// The tooltip is only moved and refilled when the hovered thumbnail
 						// changes.
-						if (c != mouseOverRect) {
-							mouseOverRect = c;
+						if (c != hoveredIndex) {
+							hoveredIndex = c;
 							ImageThumbnailInfo img = images[c];
 							// Puts the tip above the strip, lined up with the thumbnail's visible
 							// left edge and clamped at 0.
@@ -365,14 +365,14 @@ namespace VFBPlus2.FilmStrip {
 					}
 				}
 
-				mouseOverRect = -1;
+				hoveredIndex = -1;
 				toolTip.Hide();
 			}
 		}
 
 		protected override void OnMouseLeave(EventArgs e) {
 			base.OnMouseLeave(e);
-			mouseOverRect = -1;
+			hoveredIndex = -1;
 			toolTip.Hide();
 		}
 

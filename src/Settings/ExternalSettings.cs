@@ -226,20 +226,20 @@ namespace VFBPlus2.Settings
 
 		private void EditApp()
 		{
-			using (NewExternalApp ext = new NewExternalApp())
+			using (NewExternalApp dialog = new NewExternalApp())
 			{
 				// The dialog is preloaded with the selected entry. On confirm, the result replaces
 				// it at the same index so the order is kept.
-				ext.NewApp = this.WorkingApps[this.lvApps.SelectedIndices[0]];
+				dialog.NewApp = this.WorkingApps[this.lvApps.SelectedIndices[0]];
 
-				ext.ShowDialog(this);
+				dialog.ShowDialog(this);
 
-				if (ext.NewApp != null)
+				if (dialog.NewApp != null)
 				{
 					int index = this.lvApps.SelectedIndices[0];
 
 					this.WorkingApps.RemoveAt(index);
-					this.WorkingApps.Insert(index, ext.NewApp);
+					this.WorkingApps.Insert(index, dialog.NewApp);
 
 					this.Update_LV();
 				}
