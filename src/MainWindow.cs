@@ -438,8 +438,8 @@ namespace VFBPlus2
                     case OverridenWindow.WM_ACTIVATE:                          
                         // wParam zero means the window is losing activation. Forms are raised and
                         // focus taken only on activation.
-                        bool fromDialog = (m.WParam.Equals(IntPtr.Zero));
-                        if (!fromDialog)
+                        bool deactivating = (m.WParam.Equals(IntPtr.Zero));
+                        if (!deactivating)
                         {
                             //when activating the main window, bring all visible forms above it
                             //this means the console will stay above the main window
@@ -453,7 +453,7 @@ namespace VFBPlus2
                             }                            
                         }                         
                         base.WndProc(ref m);
-                        if (fromDialog == false)
+                        if (deactivating == false)
                         {                            
                             OverridenWindow.SetFocus(Handle);
                         }                        
@@ -510,14 +510,14 @@ namespace VFBPlus2
                         }
                         else
                         {                            
-                            long a = m.WParam.ToInt64();
-                            if (a >= Int32.MaxValue)
+                            long wParam = m.WParam.ToInt64();
+                            if (wParam >= Int32.MaxValue)
                             {                                
                                 // On 64-bit, a negative wheel delta in the high word of the 32-bit
                                 // wParam arrives as a large positive value. Shifting left then
                                 // arithmetically right by 32 sign-extends bit 31. Example: delta
                                 // -120 gives 4287102976, which becomes -7864320 (-120 << 16).
-                                m.WParam = new IntPtr(a << 32 >> 32);
+                                m.WParam = new IntPtr(wParam << 32 >> 32);
                             }
                             OverridenWindow.SendMessage(Root.VFB.Handle, m.Msg, m.WParam, m.LParam);
                         }
@@ -568,7 +568,7 @@ namespace VFBPlus2
                 if (!this.rolloutARect.IsEmpty || !this.rolloutBRect.IsEmpty)
                 {           
                     //we find the height, subtract from the usable rect and then exclude the other passed rects.                    
-                    int height = System.Math.Max(rolloutARect.Height, rolloutBRect.Height) + 1;                    
+                    int height = Math.Max(rolloutARect.Height, rolloutBRect.Height) + 1;                    
                     Rectangle r = new Rectangle(this.clientRect.X, this.clientRect.Y, clientRect.Width, height);
                     using (Region bgRegion = new Region(r))
                     {                       
@@ -618,24 +618,23 @@ namespace VFBPlus2
         internal Single GetOriginalZoom()
         {
             float result = 1;
-            IntPtr h = this.Handle;
-            int nTitleLength = OverridenWindow. GetWindowTextLength(h);
-            StringBuilder title;
+            int nTitleLength = OverridenWindow. GetWindowTextLength(this.Handle);
+            StringBuilder windowText;
             // One extra character leaves room for the terminating null.
-            title = new StringBuilder(nTitleLength + 1);
-            OverridenWindow.GetWindowText(this.Handle, title, title.Capacity);
-            String rst = title.ToString();
-            String[] prts = rst.Split(new char[] { ' ' });
+            windowText = new StringBuilder(nTitleLength + 1);
+            OverridenWindow.GetWindowText(this.Handle, windowText, windowText.Capacity);
+            String text = windowText.ToString();
+            String[] words = text.Split(new char[] { ' ' });
             // Only the last space-separated word of the title is read, without parentheses.
             // "(1:2)" gives 0.5.
-            rst = prts[prts.Length - 1].Trim(new char[] { '(', ')' });
-            Logger.Log(rst);
-            String[] prts2 = rst.Split(new char[] { ':' });
+            text = words[words.Length - 1].Trim(new char[] { '(', ')' });
+            Logger.Log(text);
+            String[] ratioParts = text.Split(new char[] { ':' });
             try
             {
-                int i1 = Convert.ToInt32(prts2[0]);
-                int i2 = Convert.ToInt32(prts2[1]);
-                result = ((Single)i1 / (Single)i2);
+                int numerator = Convert.ToInt32(ratioParts[0]);
+                int denominator = Convert.ToInt32(ratioParts[1]);
+                result = ((Single)numerator / (Single)denominator);
             }
             catch {
                 // A missing part or a non-numeric part falls back to a zoom of 1.

@@ -164,18 +164,18 @@ namespace VFBPlus2
             }
         }
 
-        public static void ShowInfo(string error)
+        public static void ShowInfo(string message)
         {
-            using (MessageBoxExt box = new MessageBoxExt(error, MessageBoxButtons.OK, MessageBoxIcon.Information, false))
+            using (MessageBoxExt box = new MessageBoxExt(message, MessageBoxButtons.OK, MessageBoxIcon.Information, false))
             {
                 box.ShowDialog();
             }
         }
 
 
-        public static void ShowWarning(string error)
+        public static void ShowWarning(string message)
         {
-            using (MessageBoxExt box = new MessageBoxExt(error, MessageBoxButtons.OK, MessageBoxIcon.Warning, false))
+            using (MessageBoxExt box = new MessageBoxExt(message, MessageBoxButtons.OK, MessageBoxIcon.Warning, false))
             {
                 box.ShowDialog();
             }

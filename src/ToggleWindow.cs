@@ -154,7 +154,7 @@ namespace VFBPlus2
             Logger.Log("DoToggle");
             // get the handles
             IntPtr thisHwnd = Handle;
-            IntPtr thislowerHwnd = toggleBar.Handle;
+            IntPtr thisToolbarHwnd = toggleBar.Handle;
 
             // set this window inactive
             active = false;
@@ -185,7 +185,7 @@ namespace VFBPlus2
             Root.MainWindow.UpdateDockedWindows();
 
             // get the child windows and the child toolbuttons of the toggle window
-            List<IntPtr> tchildren = WindowGrabber.GetChildWindows(thislowerHwnd);
+            List<IntPtr> tchildren = WindowGrabber.GetChildWindows(thisToolbarHwnd);
             List<IntPtr> tbuttons = new List<IntPtr>(11);
             foreach (IntPtr tchild in tchildren)
             {
@@ -196,7 +196,7 @@ namespace VFBPlus2
             }
 
             // (and the found show uninminized buttons) move the additional buttons to the new main window
-            tb.Hwnd = thislowerHwnd;
+            tb.Hwnd = thisToolbarHwnd;
             tb.ShowOverlaysButton = tbuttons.Count > 10 ? tbuttons[10] : IntPtr.Zero;
             tb.ShowUIButton = tbuttons.Count > 11 ? tbuttons[11] : IntPtr.Zero;
             tb.OriginalControls = tchildren.ToArray();

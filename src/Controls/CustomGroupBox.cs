@@ -22,14 +22,14 @@ namespace VFBPlus2.Controls
 				SizeF size = TextRenderer.MeasureText(Text, Font);
 				// The caption area is first filled with BackColor to blank the border line behind
 				// the text, and is padded 5 px past the measured width.
-				RectangleF r2 = new RectangleF(0x08, 0x00, size.Width + 5, size.Height);
+				RectangleF captionRect = new RectangleF(8, 0, size.Width + 5, size.Height);
 				using (SolidBrush b = new SolidBrush(BackColor))
 				{
-					e.Graphics.FillRectangle(b, r2);
+					e.Graphics.FillRectangle(b, captionRect);
 				}
 				using (SolidBrush b = new SolidBrush(ForeColor))
 				{
-					e.Graphics.DrawString(Text, Font, b, r2);
+					e.Graphics.DrawString(Text, Font, b, captionRect);
 				}
 			}
 		}

@@ -101,11 +101,11 @@ namespace VFBPlus2.Controls
 			public int Compare( Control a, Control b )
 			{
 				// Location is in the parent's space; the control's own client origin is on screen.
-				Point lapos = a.PointToScreen( Point.Empty );
-				Point lbpos = b.PointToScreen( Point.Empty );
-				int ly = lapos.Y.CompareTo(lbpos.Y);
-				if (ly == 0) { return lapos.X.CompareTo(lbpos.X); }
-				return ly;
+				Point aPos = a.PointToScreen( Point.Empty );
+				Point bPos = b.PointToScreen( Point.Empty );
+				int yOrder = aPos.Y.CompareTo(bPos.Y);
+				if (yOrder == 0) { return aPos.X.CompareTo(bPos.X); }
+				return yOrder;
 			}
 		}
 		private static YComparer yComp = new YComparer();
@@ -219,24 +219,24 @@ namespace VFBPlus2.Controls
 			allCtrls.Sort( yComp );
 			if (reverse) allCtrls.Reverse();
 
-			// If from is not in the list, h is -1 and the search starts at the first control.
-			int h = allCtrls.IndexOf( from );
-			if (h == allCtrls.Count-1) h = 0;
-			for( int i = h+1; i < allCtrls.Count; i++ )
+			// If from is not in the list, fromIndex is -1 and the search starts at the first control.
+			int fromIndex = allCtrls.IndexOf( from );
+			if (fromIndex == allCtrls.Count-1) fromIndex = 0;
+			for( int i = fromIndex+1; i < allCtrls.Count; i++ )
 			{
 				Control ct = allCtrls[ i ];
 				{
 					// Only an enabled, visible, focusable SpinnerTextBox takes focus; the loop
-					// wraps and stops on coming back to h.
+					// wraps and stops on coming back to fromIndex.
 					if( ct is SpinnerTextBox && ct.Enabled && ct.Visible && ct.CanFocus )
 					{
 						ct.Focus();
 						return;
 					}
 				}
-				// -1, so the next pass starts at the first control; with h -1 the search ends here.
+				// -1, so the next pass starts at the first control; with fromIndex -1 the search ends here.
 				if( i == allCtrls.Count - 1 ) i = -1;
-				if (i == h) break;
+				if (i == fromIndex) break;
 			}
 		}
 		
@@ -334,12 +334,8 @@ namespace VFBPlus2.Controls
 
 		public void BringToFrontWithoutActivation()
 		{
-			const int H_MSGW = 0;
-			const uint SWP_NOACTIVATE = 0x0010;
-			const uint SWP_NOMOVE = 0x0002;
-			const uint SWP_NOSIZE = 0x0001;
 			// Raises the window in z-order only; position, size and activation stay as they are.
-			SetWindowPos(this.Handle, H_MSGW,0, 0, 0, 0, SWP_NOACTIVATE|SWP_NOMOVE|SWP_NOSIZE);
+			SetWindowPos(this.Handle, HWND_TOP,0, 0, 0, 0, SWP_NOACTIVATE|SWP_NOMOVE|SWP_NOSIZE);
 		}
 
 		protected override void OnClosing( CancelEventArgs e )

@@ -179,16 +179,16 @@ namespace VFBPlus2.Controls
                 }
                 else
                 {
-                    var averageColor = Root.Settings.guidesColor;
+                    var guidesColor = Root.Settings.guidesColor;
                     // The shadow is black when the brightest channel is 128 or more and white
                     // otherwise, so it contrasts with the guides color.
-                    var textOutlineBrush = (Math.Max(averageColor.R, Math.Max(averageColor.G, averageColor.B)) >= 128) ? Brushes.Black : Brushes.White;
+                    var textOutlineBrush = (Math.Max(guidesColor.R, Math.Max(guidesColor.G, guidesColor.B)) >= 128) ? Brushes.Black : Brushes.White;
                     {
-                        var blackBox = (RectangleF)ClientRectangle;
+                        var shadowBox = (RectangleF)ClientRectangle;
 
-                        blackBox.Offset(1.0f, 1.0f);
+                        shadowBox.Offset(1.0f, 1.0f);
 
-                        e.Graphics.DrawString(Text, Font, textOutlineBrush, blackBox);
+                        e.Graphics.DrawString(Text, Font, textOutlineBrush, shadowBox);
 
                         using (var brush = new SolidBrush(Root.Settings.guidesColor))
                             e.Graphics.DrawString(Text, Font, brush, ClientRectangle);

@@ -270,7 +270,7 @@ namespace VFBPlus2.Controls
                     if (control.Bounds.Contains(x, y))
                     {
                         // Hover highlighting is suppressed while the pop-out menu is open.
-                        control.MouseOver = !Root.FlyoffMenu.Visible ? true : false;
+                        control.MouseOver = !Root.FlyoffMenu.Visible;
                         if (mouseOverControl != control)
                         {
                             mouseOverControl = control;
@@ -378,7 +378,7 @@ namespace VFBPlus2.Controls
                             if (toolTip.Visible) toolTip.Hide();
                             break;
                         }
-                    case 0x002: // WM_DESTROY
+                    case WM_DESTROY:
                         {
                             // Cleared first so any messages arriving during destruction go
                             // straight to the base handler.
@@ -390,7 +390,7 @@ namespace VFBPlus2.Controls
 
                             break;
                         }
-                    case 0x005: // WM_SIZE
+                    case WM_SIZE:
                         {
                             base.WndProc(ref m);
 
