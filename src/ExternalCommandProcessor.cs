@@ -527,9 +527,8 @@ namespace VFBPlus2
                 // than .vcs or .acv returns 0 without writing anything.
                 case CommandID.SaveCCFile:
                 {
-                    string dir = System.IO.Path.GetDirectoryName(strVal);
-                    bool dirExists = System.IO.Directory.Exists(dir);
-                    if( !dirExists )
+                    string dir = Path.GetDirectoryName(strVal);
+                    if( !Directory.Exists(dir) )
                         return 0;
                     string ext = Path.GetExtension(strVal).ToLowerInvariant();
                     switch (ext) {

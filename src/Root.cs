@@ -356,15 +356,15 @@ namespace VFBPlus2
 				Root.IconProvider	= new IconProvider();
 
 				location = 3040;
-				FlyoffMenu = new VFBPlus2.Controls.FlyoffMenu();
+				FlyoffMenu = new Controls.FlyoffMenu();
 
 				location = 3050;
 
-				Root.VFB	= new VFBPlus2.VFB();
+				Root.VFB	= new VFB();
 
 				location = 3060;
 
-				Root.Toolbar= new VFBPlus2.Toolbar();
+				Root.Toolbar= new Toolbar();
 
 				location = 3065;
 
@@ -376,7 +376,7 @@ namespace VFBPlus2
 
 				location = 3080;
 
-				Root.MaxWindow		= new VFBPlus2.MaxWindow();
+				Root.MaxWindow		= new MaxWindow();
 
 				location = 3090;
 
@@ -394,7 +394,7 @@ namespace VFBPlus2
 
 				location = 3120;
 
-				Root.Histogram	= new VFBPlus2.ColorCorrection.Histogram();
+				Root.Histogram	= new Histogram();
 
 				location = 3130;
 
@@ -606,7 +606,7 @@ namespace VFBPlus2
 						MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
 				if (ret == DialogResult.Yes)
 				{
-					Root.Settings.loggingMode = 0;
+					Root.Settings.loggingMode = Logger.Mode.NoLogging;
 					Root.Settings.Save();
 					Logger.LoggingMode = Logger.Mode.NoLogging;
 				}
@@ -699,7 +699,7 @@ namespace VFBPlus2
 
 			try
 			{
-				VFBPlus2.ColorCorrection.ColorInfo.Global.LoadFromString(ccXmlString);
+				ColorInfo.Global.LoadFromString(ccXmlString);
 			}
 			catch(Exception e)
 			{
@@ -739,7 +739,7 @@ namespace VFBPlus2
 
 			try
 			{
-				VFBPlus2.ColorCorrection.ColorInfo.ViewColorInfos.LoadFromString(containerXmlString);
+				ColorInfo.ViewColorInfos.LoadFromString(containerXmlString);
 			}
 			catch (Exception e)
 			{
@@ -843,8 +843,8 @@ namespace VFBPlus2
 			{
 				Root.History.DeleteAllEntries(true);
 			}
-			VFBPlus2.ColorCorrection.DofManager.Dispose();
-			VFBPlus2.ColorCorrection.GlareManager.Dispose();
+			DofManager.Dispose();
+			GlareManager.Dispose();
 			Root.VFB.Dispose();
 			Root.AutoSaver.Dispose();
 		}
@@ -854,39 +854,39 @@ namespace VFBPlus2
 
 		public int	Command(int cmdId, int intVal, string strVal)
 		{
-			return (int)ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId, intVal, strVal);
+			return ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId, intVal, strVal);
 		}
 		/// <summary>
 		/// Shorter overloads pass 0 for the integer and null for the string.
 		/// </summary>
 		public int	Command(int cmdId, int intVal)
 		{
-			return (int)ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId, intVal, null);
+			return ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId, intVal, null);
 		}
 		public int	Command(int cmdId)
 		{
-			return (int)ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId,0,null);
+			return ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId,0,null);
 		}
 		public float	FloatCommand(int cmdId, float val)
 		{
-			return (float)ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId, (float)val);
+			return ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId, val);
 		}
 
 		public string StringCommand(int cmdId, int intVal)
 		{
-			return ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId, (int)intVal);
+			return ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId, intVal);
 		}
 		
 		public int	SetColorCommand(int cmdId,float r,float g, float b)
 		{
-			return ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId, (float)r, (float)g, (float)b);
+			return ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId, r, g, b);
 		}
 
 		public float[]	GetColorCommand(int cmdId)
 		{
 			return ExternalCommandProcessor.ProcessCommand((ExternalCommandProcessor.CommandID)cmdId);
 		}
-		public static event System.EventHandler IsRenderingChanged;
+		public static event EventHandler IsRenderingChanged;
 
 		private static bool isRendering;
 		/// <summary>
@@ -905,7 +905,7 @@ namespace VFBPlus2
 					isRendering = value;
 					if (IsRenderingChanged != null)
 					{
-						IsRenderingChanged(null, System.EventArgs.Empty);
+						IsRenderingChanged(null, EventArgs.Empty);
 					}
 				}
 			}
@@ -932,7 +932,7 @@ namespace VFBPlus2
 		public long	CompareBitmap(string file,int thresh)
 		{
 			long	max=0;
-			using(System.Drawing.Bitmap	cBmp = new Bitmap(file))
+			using(Bitmap	cBmp = new Bitmap(file))
 			{
 				using(Bitmap rBmp = new Bitmap(VFB.bitmapA))
 				{
@@ -942,11 +942,11 @@ namespace VFBPlus2
 					{
 						for(int x=0;x<cBmp.Width;x++)
 						{
-							System.Drawing.Color	cc = cBmp.GetPixel(x,y);
-							System.Drawing.Color	rc = rBmp.GetPixel(x,y);
-							int	comp = System.Math.Abs(cc.R - rc.R);
-							comp += System.Math.Abs(cc.G - rc.G);
-							comp += System.Math.Abs(cc.B - rc.B);
+							Color	cc = cBmp.GetPixel(x,y);
+							Color	rc = rBmp.GetPixel(x,y);
+							int	comp = Math.Abs(cc.R - rc.R);
+							comp += Math.Abs(cc.G - rc.G);
+							comp += Math.Abs(cc.B - rc.B);
 
 							if (comp > max) max = comp;
 						}

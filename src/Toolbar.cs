@@ -15,8 +15,8 @@ namespace VFBPlus2
     {
         internal int btnSize = Root.IconProvider.IconSize + 2; // add 2px for the button border
         nint[] originalControls;
-        nint showOverlaysButton = System.IntPtr.Zero;
-        nint showUIButton = System.IntPtr.Zero;
+        nint showOverlaysButton = IntPtr.Zero;
+        nint showUIButton = IntPtr.Zero;
         bool vfbplusActive = false;
         bool showPhotoshopButton;
         Bitmap customBGIcon;
@@ -222,8 +222,8 @@ namespace VFBPlus2
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            showOverlaysButton = System.IntPtr.Zero;
-            showUIButton = System.IntPtr.Zero;
+            showOverlaysButton = IntPtr.Zero;
+            showUIButton = IntPtr.Zero;
             originalControls = null;
         }
 
@@ -278,7 +278,7 @@ namespace VFBPlus2
             ToolbarAlignment right = ToolbarAlignment.Right;
 
             // toggle button
-            btnToggle = new ToolbarButton(this, size, size, right, false, true, new string[] { Resources.btnToggleTT }, GetIcon(24), GetIcon(24));
+            btnToggle = new ToolbarButton(this, size, size, right, false, true, new string[] { Resources.btnToggleTT }, Root.IconProvider.GetIcon(IconType.Toggle), Root.IconProvider.GetIcon(IconType.Toggle));
             btnToggle.Click += new EventHandler<IndexEventArgs>(btnToggle_Click);
             controls.Add(btnToggle);
 
@@ -516,7 +516,7 @@ namespace VFBPlus2
         /// </summary>
         private void InitializeExternalApplicationsMenu()
         {
-            VFBPlus2.Settings.ExternalApplication[] apps = Root.Settings.Apps;
+            ExternalApplication[] apps = Root.Settings.Apps;
             int appCount = apps.Length;
             var appIcons = new List<Bitmap>(appCount);
             var appNames = new List<string>(appCount);
@@ -607,7 +607,7 @@ namespace VFBPlus2
 
         void btnPrefs_Click(object sender, EventArgs e)
         {
-            using (var frm = new VFBPlus2.Settings.SettingsForm())
+            using (var frm = new SettingsForm())
             {
                 frm.ShowDialog();
             }
@@ -655,8 +655,8 @@ namespace VFBPlus2
         {
             const int WM_LBUTTONDOWN = 0x0201;
             const int WM_LBUTTONUP = 0x0202;
-            OverridenWindow.SendMessage(hwnd, WM_LBUTTONDOWN, new System.IntPtr(1), System.IntPtr.Zero);
-            OverridenWindow.SendMessage(hwnd, WM_LBUTTONUP, System.IntPtr.Zero, System.IntPtr.Zero);
+            OverridenWindow.SendMessage(hwnd, WM_LBUTTONDOWN, new IntPtr(1), IntPtr.Zero);
+            OverridenWindow.SendMessage(hwnd, WM_LBUTTONUP, IntPtr.Zero, IntPtr.Zero);
         }
 
         void btnShowOverlays_Click(object sender, EventArgs e)
@@ -894,7 +894,7 @@ namespace VFBPlus2
 
         private void ConfigureNewApp()
         {
-            using (var frm = new VFBPlus2.Settings.SettingsForm(6))
+            using (var frm = new SettingsForm(6))
             {
                 frm.ShowDialog();
             }
@@ -1065,14 +1065,14 @@ namespace VFBPlus2
                             // The stamp is resolved before it is painted onto the copy.
                             stampingInfo.RequestResolve();
                             stampingInfo.Paint(g, false, Pens.White, Pens.White);
-                            System.Windows.Forms.Clipboard.SetImage(bmp);
+                            Clipboard.SetImage(bmp);
                         }
                     }
                     
                 }
                 else
                 {
-                    System.Windows.Forms.Clipboard.SetImage(Root.VFB.bitmapA);
+                    Clipboard.SetImage(Root.VFB.bitmapA);
                 }
             }
         }
@@ -1111,8 +1111,7 @@ namespace VFBPlus2
                     // path. The gamma is also filled in by that call.
                     StringBuilder sbAll = new StringBuilder(512);
                     float gammaAll = 0.0f;
-                    bool okAll = GetImageSaveFilename(sbAll, ref gammaAll);
-                    if (!okAll)
+                    if (!GetImageSaveFilename(sbAll, ref gammaAll))
                         break;
                     string allfile = sbAll.ToString();
                     string alldir = Path.GetDirectoryName(allfile);
@@ -1138,8 +1137,7 @@ namespace VFBPlus2
                         btnSave.SelectedIndex = 0;
                         StringBuilder sbElement = new StringBuilder(512);
                         float gamma = 0.0f;
-                        bool okElement = GetImageSaveFilename(sbElement, ref gamma);
-                        if (!okElement)
+                        if (!GetImageSaveFilename(sbElement, ref gamma))
                             break;
 
                         string elementfname = sbElement.ToString();
@@ -1233,7 +1231,7 @@ namespace VFBPlus2
 
             // The previous visibility of the B group is kept so that layout is redone only when
             // that visibility changes.
-            bool changeSize = btnBPrev.Visible;
+            bool bGroupWasVisible = btnBPrev.Visible;
             btnBPrev.Visible = btnBNext.Visible = labIndexB.Visible = Root.VFB.SplitActive;
             btnBPrev.Enabled = !rendering && cnt > 0 && indexB > 0;
             btnBNext.Enabled = !rendering && cnt > 0 && indexB < cnt - 1;
@@ -1256,7 +1254,7 @@ namespace VFBPlus2
 
             Root.MainWindow.UpdateTitle();
 
-            if (btnBPrev.Visible != changeSize) 
+            if (btnBPrev.Visible != bGroupWasVisible) 
                 PerformLayout();
         }
 
@@ -1302,7 +1300,7 @@ namespace VFBPlus2
             btnFilmstrip.IsChecked = !Root.RenderSlaveMode && Root.FilmStrip.Visible;
             btnStamper.IsChecked = Root.StamperForm.Visible;
 
-            if (showOverlaysButton != System.IntPtr.Zero)
+            if (showOverlaysButton != IntPtr.Zero)
             {
                 // The native overlays button is the source of truth. Its state is copied into both
                 // btnShowOverlays and the VFB.
@@ -1310,8 +1308,8 @@ namespace VFBPlus2
             }
 
             // The UI button is shown only when a native counterpart exists.
-            btnShowUI.Visible = showUIButton != System.IntPtr.Zero;
-            btnShowUI.IsChecked = showUIButton != System.IntPtr.Zero && GetButtonChecked(showUIButton);
+            btnShowUI.Visible = showUIButton != IntPtr.Zero;
+            btnShowUI.IsChecked = showUIButton != IntPtr.Zero && GetButtonChecked(showUIButton);
             btnPrefs.Enabled = !(Root.RenderSlaveMode || rendering);
             btnTrackMouse.Visible = MouseTracking.Supported;
             btnTrackMouse.IsChecked = MouseTracking.Active;
@@ -1342,9 +1340,9 @@ namespace VFBPlus2
                 foreach (IntPtr original in originalControls)
                     OverridenWindow.ShowWindow(original, style);
             }
-            if (showOverlaysButton != System.IntPtr.Zero)
+            if (showOverlaysButton != IntPtr.Zero)
                 OverridenWindow.ShowWindow(showOverlaysButton, style);
-            if (showUIButton != System.IntPtr.Zero)
+            if (showUIButton != IntPtr.Zero)
                 OverridenWindow.ShowWindow(showUIButton, style);
         }
 
