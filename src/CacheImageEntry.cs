@@ -26,11 +26,11 @@ namespace VFBPlus2
 
             // width, height and originalGamma are passed by ref to every load, so later layer
             // loads share these fields.
-            bool anySuccess = LoadFromCache(elements[0].id, elements[0].filename, ref width, ref height, ref elements[0].depth,
+            bool mainLoaded = LoadFromCache(elements[0].id, elements[0].filename, ref width, ref height, ref elements[0].depth,
                 ref originalGamma, ref elementType, elementName) != 0;
 
 
-            if (!anySuccess)
+            if (!mainLoaded)
             {
                 Logger.Log("Failed to load file: " + fileSet[0]);
                 elements[0].missing = true;
@@ -68,7 +68,7 @@ namespace VFBPlus2
                 }
             }
 
-            return anySuccess;
+            return mainLoaded;
         }
 
         /// <summary>

@@ -91,13 +91,13 @@ namespace VFBPlus2
         internal void ExtractFrameNumberFromFile(string filename)
         {
             string baseName = Path.GetFileNameWithoutExtension(filename);
-            string frameNo = baseName.TrimEnd(new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' });
+            string prefix = baseName.TrimEnd(new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' });
 
-            string fn = baseName.Substring(frameNo.Length);
+            string digits = baseName.Substring(prefix.Length);
 
-            int n;
-            if (int.TryParse(fn, out n))
-                Frame = n.ToString(CultureInfo.InvariantCulture);
+            int frameNumber;
+            if (int.TryParse(digits, out frameNumber))
+                Frame = frameNumber.ToString(CultureInfo.InvariantCulture);
         }
     }
 }

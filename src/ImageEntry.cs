@@ -601,7 +601,7 @@ namespace VFBPlus2
                         layers.Add(Planes(bmp));
                     names.Add(elements[i].name);
                 }
-                int n = width * height;
+                int pixelCount = width * height;
                 using (BinaryWriter w = new BinaryWriter(File.Create(filename)))
                 {
                     w.Write(Encoding.ASCII.GetBytes("8BPS"));
@@ -616,7 +616,7 @@ namespace VFBPlus2
                         foreach (int channel in new[] { -1, 0, 1, 2 })
                         {
                             BE(l, channel, 2);
-                            BE(l, n + 2, 4);
+                            BE(l, pixelCount + 2, 4);
                         }
                         l.Write(Encoding.ASCII.GetBytes("8BIMnorm"));
                         l.Write(new byte[] { 255, 0, 0, 0 });

@@ -56,11 +56,11 @@ namespace VFBPlus2
                 if (!Directory.Exists(directory))
                 {
                     // If logging mode is set to the bogus directory return to "Log to listener".
-                    if (LoggingMode == 2)
+                    if (LoggingMode == Mode.File)
                     {
                         // Mode switched before logging so the warning reaches the listener instead
                         // of the missing file.
-                        LoggingMode = 1;
+                        LoggingMode = Mode.Listener;
                         Log(string.Format("Path {0} does not exist for log file. Reverting to logging to MAXScript listener.", directory));
                     }
                     return; // keep loggingFile unchanged
@@ -85,7 +85,7 @@ namespace VFBPlus2
 
         public static void Log(string message)
         {
-            if (mode == 1)
+            if (mode == Mode.Listener)
             {
                 if (Root.Unicode) 
                 {
@@ -96,7 +96,7 @@ namespace VFBPlus2
                     LogtoListenerA(message);
                 }
             }
-            else if (mode == 2) 
+            else if (mode == Mode.File) 
             {
                 // The file path uses the ANSI import only, whatever Root.Unicode says.
                 LogToFile(message);

@@ -5,13 +5,13 @@ namespace VFBPlus2
         /// <summary>
         /// missing starts false; depth stays 0 until the caller sets it.
         /// </summary>
-        internal RenderElement(int ts, string n, string f, ElementType t)
+        internal RenderElement(int elementId, string elementName, string cacheFilename, ElementType elementType)
         {
-            id = ts;
-            name = n;
-            filename = f;
+            id = elementId;
+            name = elementName;
+            filename = cacheFilename;
             missing = false;
-            type = t;
+            type = elementType;
         }
 
         internal int id;

@@ -97,13 +97,13 @@ namespace VFBPlus2
             }
             lastProgress = progress;
 
-            float p = (float)progress / 100.0f;
+            float fractionDone = (float)progress / 100.0f;
             estimatedRenderTime = completedStagesRenderTime;
 
-            if (p > 0.0f)
+            if (fractionDone > 0.0f)
             {
                 double timeInStageMs = DateTime.Now.Subtract(currentStageStart).TotalMilliseconds;
-                estimatedRenderTime += TimeSpan.FromMilliseconds(timeInStageMs / p);
+                estimatedRenderTime += TimeSpan.FromMilliseconds(timeInStageMs / fractionDone);
             }
         }
 

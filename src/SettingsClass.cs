@@ -450,7 +450,7 @@ namespace VFBPlus2
             outputPrefixSuffix = "_VFBPlus";
             outputSubFolder = @"VFBPlus\";
             outputPermFolder = historyPath;
-            loggingMode = 0;
+            loggingMode = Logger.Mode.NoLogging;
             logFile = historyPath + @"\VFBPlus.log";
             showPhotoshopIfAvailable = true;
             disableFiltersDuringRender = true;

@@ -85,7 +85,7 @@ namespace VFBPlus2
 
             OSVersion = Environment.OSVersion.ToString();
 
-            if (Environment.OSVersion.Platform == System.PlatformID.Win32Windows)
+            if (Environment.OSVersion.Platform == PlatformID.Win32Windows)
             {
                 switch (Environment.OSVersion.Version.Minor)
                 {
@@ -99,7 +99,7 @@ namespace VFBPlus2
                     case 90: OSPlatform = "Me"; break;
                 }
             }
-            else if (Environment.OSVersion.Platform == System.PlatformID.Win32NT)
+            else if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 switch (Environment.OSVersion.Version.Major)
                 {
