@@ -110,7 +110,7 @@ namespace VFBPlus2.ColorCorrection
             {
                 // Intensity or aberration away from default changes the image; offsets and falloff
                 // alone do not, since they only shape a vignette of some strength.
-                return this.sldIntensity.Value != this.sldIntensity.DefaultValue || !(this.sldCA.Value == this.sldCA.DefaultValue);
+                return this.sldIntensity.Value != this.sldIntensity.DefaultValue || this.sldCA.Value != this.sldCA.DefaultValue;
             }
         }
 
